@@ -52,6 +52,11 @@ namespace CalvoTo.Alerts.Server.SignalR
             return base.OnDisconnectedAsync(exception);
         }
 
+        public Task Alert(string alertID, string importance, string message)
+        {
+            return Clients.Group(GetOrgDB()).SendAsync("ReceiveAlert", importance, message);
+        }
+
         private string GetUserID()
         {
             return (string)Context.GetHttpContext().Request.Headers[HEADER_USERID];

@@ -1,0 +1,12 @@
+namespace NpsEmailingCommons
+{
+    /// <summary>
+    /// Outcome of sending an e-mail.
+    /// </summary>
+    public enum EmailingStatusCodes
+    {
+        Success,
+        SendMailNullMessage,
+        SendMailNotPossible
+    }
+}
