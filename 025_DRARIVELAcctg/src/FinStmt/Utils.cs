@@ -1,6 +1,5 @@
 namespace DRARIVEL.Acctg.FinStmt
 {
-    using DevExpress.XtraExport.Helpers;
     using System;
     using System.Collections.Generic;
     using System.Drawing;

@@ -3,7 +3,6 @@ using System.Runtime.Versioning;
 using System.Windows.Forms;
 using DRARIVEL.Acctg.FinStmt;
 using DRARIVEL.Acctg.Mswfin.Common;
-using DRARIVEL.Acctg.Mswfin.KwikList.Ctrl;
 
 namespace DRARIVEL.Acctg.MIPSMO
 {

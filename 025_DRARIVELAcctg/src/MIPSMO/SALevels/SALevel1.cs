@@ -9,7 +9,6 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
     using DevExpress.XtraGrid;
     using DevExpress.XtraGrid.Columns;
     using DevExpress.XtraGrid.Views.Grid;
-    using DevExpress.XtraGrid.Views.Layout;
     using DRARIVEL.Acctg.FinStmt;
     using System.Collections;
     using System.Data;

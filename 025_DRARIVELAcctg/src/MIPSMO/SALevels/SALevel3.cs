@@ -1,6 +1,4 @@
 using DevExpress.Data;
-using DevExpress.XtraGrid.Drawing;
-using DevExpress.XtraGrid.Registrator;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using DRARIVEL.Acctg.FinStmt;

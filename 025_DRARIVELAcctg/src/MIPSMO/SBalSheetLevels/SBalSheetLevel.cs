@@ -1,5 +1,4 @@
 using DevExpress.Data;
-using DevExpress.Data.Filtering;
 using DevExpress.Utils;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -17,7 +16,6 @@ using System.Linq;
 using Microsoft.Win32;
 using System.Diagnostics;
 using DRARIVEL.Acctg.FinStmt;
-using DRARIVEL.Acctg.SPECIAL.ES;
 
 namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 {

@@ -15,7 +15,6 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
     using System.Windows.Forms;
 
     using DevExpress.Data;
-    using DevExpress.Data.Filtering;
     using DevExpress.XtraEditors;
     using DevExpress.XtraGrid;
     using DevExpress.XtraGrid.Views.Base;

@@ -11,7 +11,6 @@ using DRARIVEL.Acctg.FinStmt;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraPrintingLinks;
 using DevExpress.XtraGrid.Views;
 
 namespace DRARIVEL.Acctg.MIPSMO.SRELevels

@@ -1,0 +1,65 @@
+using DevExpress.XtraGrid.Views.Grid;
+using DRARIVEL.Acctg.FinStmt;
+using Microsoft.Data.SqlClient;
+using System.Data;
+using System.Runtime.Versioning;
+
+namespace DRARIVEL.Acctg.MIPSMO.SALevels
+{
+	/// <summary>
+	/// Level 4 rows for the activities grid: the documents behind a numeric line. It is the last
+	/// level, so it has no detail lists.
+	/// </summary>
+	[SupportedOSPlatform("windows")]
+	public class SALevel4 : DataView
+	{
+		SAInputDetails inputData = null;
+		string glCode = "";
+
+		public GridView LevelGridView { get; set; }
+
+		public SALevel4(string glCode, SAInputDetails inputData)
+		{
+			this.glCode = glCode;
+			this.inputData = inputData;
+			this.Table = new DataTable("Level4");
+		}
+
+		/// <summary>
+		/// Fills Table from spDrillDownSADocument. Returns this when rows came back and null when
+		/// the table is empty.
+		/// </summary>
+		public DataView LoadData(int acctBalTypeFB, char nPL, string whereData, string whereBal, string joins, string groupBy,
+			int printSeg, string sectionAcctCatg, string joinsBal)
+		{
+			string connStr = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
+			using (SqlConnection conn = new SqlConnection(connStr))
+			{
+				conn.Open();
+				SqlCommand cmd = new SqlCommand("spDrillDownSADocument", conn);
+				cmd.CommandType = CommandType.StoredProcedure;
+				SqlCommandBuilder.DeriveParameters(cmd);
+
+				cmd.Parameters["@nAcctBalTypeFB"].Value = acctBalTypeFB;
+				cmd.Parameters["@cPL"].Value = nPL.ToString();
+				cmd.Parameters["@sWhereData"].Value = whereData;
+				cmd.Parameters["@sWhereBal"].Value = whereBal;
+				cmd.Parameters["@sJoins"].Value = joins;
+				cmd.Parameters["@sJoinsBal"].Value = joinsBal;
+				cmd.Parameters["@sGroupBy"].Value = groupBy;
+				cmd.Parameters["@nPrintSeg"].Value = printSeg;
+				cmd.Parameters["@sSectionAcctCatg"].Value = sectionAcctCatg;
+				cmd.Parameters["@sGLCode"].Value = glCode;
+				cmd.Parameters["@dBeginDate"].Value = inputData.beginDate;
+				cmd.Parameters["@dEndDate"].Value = inputData.endDate;
+
+				new SqlDataAdapter(cmd).Fill(Table);
+			}
+
+			foreach (DataColumn column in Table.Columns)
+				column.ReadOnly = true;
+
+			return Table.Rows.Count > 0 ? this : null;
+		}
+	}
+}
