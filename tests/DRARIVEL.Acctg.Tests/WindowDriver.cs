@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace DRARIVEL.Acctg.Tests
+{
+    /// <summary>
+    /// Plays the user while a drill-down window is shown modally: answers message boxes, then
+    /// hands the window to the test's action once it is up.
+    /// </summary>
+    public sealed class WindowDriver : IDisposable
+    {
+        private readonly Timer timer = new Timer { Interval = 200 };
+        private readonly Action<Form> onShown;
+        private bool acted;
+
+        public List<string> Messages { get; } = new List<string>();
+        public Form Window { get; private set; }
+        public string WindowText { get; private set; }
+
+        public WindowDriver(Action<Form> onShown)
+        {
+            this.onShown = onShown;
+            timer.Tick += (s, e) => Tick();
+            timer.Start();
+        }
+
+        private void Tick()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (form.GetType().Name == "MessageBoxForm")
+                {
+                    Messages.Add(string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)) + " " + MessageText(form));
+                    form.Close();
+                    return;
+                }
+            }
+
+            var window = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Namespace == "DRARIVEL.Acctg.FinStmt" && f.Visible);
+            if (window != null && !acted)
+            {
+                acted = true;
+                Window = window;
+                WindowText = window.Text;
+                onShown(window);
+            }
+        }
+
+        private static string MessageText(Form form) =>
+            form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form) as string ?? "";
+
+        public static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
+        public static string Sample(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "samples", name);
+
+        public void Dispose()
+        {
+            timer.Stop();
+            timer.Dispose();
+        }
+    }
+}
