@@ -1,0 +1,2 @@
+-- @sOrgDB NVARCHAR
+SELECT sConnectionID FROM AlertConnections WHERE sOrgDB = @sOrgDB ORDER BY sConnectionID;
