@@ -58,6 +58,24 @@ namespace DRARIVEL.Acctg.Tests
 
         public static string Sample(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "samples", name);
 
+        /// <summary>A copy of a sample file whose Server is the given one.</summary>
+        public static string SampleAt(string name, string server)
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "-" + name);
+            var text = File.ReadAllText(Sample(name));
+            File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(text, "<Server>[^<]*</Server>", "<Server>" + server + "</Server>"));
+            return path;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public void Dispose()
         {
             timer.Stop();

@@ -31,7 +31,7 @@ namespace DRARIVEL.Acctg.Tests
                 w.Close();
             }))
             {
-                Assert.True(DrillDownFacade.ShowDrillDown(WindowDriver.Sample(file), IntPtr.Zero, type));
+                Assert.True(DrillDownFacade.ShowDrillDown(WindowDriver.SampleAt(file, "127.0.0.1," + WindowDriver.FreePort()), IntPtr.Zero, type));
 
                 Assert.IsType(window, driver.Window);
                 Assert.EndsWith(" : " + reportTitle, driver.WindowText);
