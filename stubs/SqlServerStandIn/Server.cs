@@ -1,7 +1,9 @@
 // Stand-in for SQL Server (which these machines cannot run): listens on 127.0.0.1, speaks enough
 // TDS for Microsoft.Data.SqlClient, and hands the SQL to SQLite. Its tables and stored procedures
 // are the plain SQL files in sql/ (procedures in sql/procedures, one file each, parameters listed
-// in "-- @name TYPE" lines at the top).
+// in "-- @name TYPE" lines at the top). Like the dynamic SQL of the real procedures, a procedure
+// body may splice a parameter's text in where it says /*@name*/ (or /*AND @name*/: "AND (text)",
+// nothing when the text is empty).
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
@@ -20,6 +22,9 @@ namespace SqlServerStandIn
         private readonly string password;
         private readonly object gate = new();
 
+        /// <summary>Writes each statement and error to the console (setting --Trace true).</summary>
+        public bool Trace { get; set; }
+
         private record Procedure(string Name, List<(string Name, string Type)> Parameters, string Body);
 
         private enum Kind { NVarChar, Int, SmallInt, Decimal, DateTime, Bit }
@@ -34,6 +39,7 @@ namespace SqlServerStandIn
             this.password = password;
             database = new SqliteConnection("Data Source=" + (databaseFile ?? ":memory:"));
             database.Open();
+            database.CreateFunction("ISNULL", (object value, object replacement) => value ?? replacement);
             foreach (var file in Directory.GetFiles(sqlFolder, "*.sql").OrderBy(f => f, StringComparer.Ordinal))
             {
                 using var command = new SqliteCommand(File.ReadAllText(file), database);
@@ -97,6 +103,10 @@ namespace SqlServerStandIn
                 }
                 catch (IOException)
                 {
+                }
+                catch (Exception e) when (Trace)
+                {
+                    Console.WriteLine("connection ended: " + e);
                 }
             }
         }
@@ -220,7 +230,12 @@ namespace SqlServerStandIn
             {
                 var values = procedure.Parameters.ToDictionary(p => p.Name,
                     p => arguments.FirstOrDefault(a => string.Equals(a.Name, p.Name, StringComparison.OrdinalIgnoreCase)).Value, StringComparer.OrdinalIgnoreCase);
-                Execute(w, procedure.Body, values, procedure.Name, inProcedure: true);
+                var body = Regex.Replace(procedure.Body, @"/\*(AND )?(@\w+)\*/", m =>
+                {
+                    var text = values.TryGetValue(m.Groups[2].Value, out var value) ? Convert.ToString(value, CultureInfo.InvariantCulture) : "";
+                    return m.Groups[1].Success ? (string.IsNullOrWhiteSpace(text) ? "" : " AND (" + text + ")") : text;
+                });
+                Execute(w, body, values, procedure.Name, inProcedure: true);
             }
             else
             {
@@ -272,6 +287,10 @@ namespace SqlServerStandIn
         {
             lock (gate)
             {
+                if (Trace)
+                {
+                    Console.WriteLine($"[{procedure ?? "batch"}] {sql}");
+                }
                 try
                 {
                     using var command = new SqliteCommand(sql, database);
@@ -303,8 +322,12 @@ namespace SqlServerStandIn
                         w.Done(0xFD, 0x10, Math.Max(0, reader.RecordsAffected));
                     }
                 }
-                catch (SqliteException e)
+                catch (Exception e) when (e is SqliteException || e is InvalidOperationException || e is FormatException || e is InvalidCastException || e is OverflowException)
                 {
+                    if (Trace)
+                    {
+                        Console.WriteLine($"[{procedure ?? "batch"}] error: {e.Message}");
+                    }
                     w.Error(50000, 16, e.Message, procedure);
                     w.Done(inProcedure ? (byte)0xFF : (byte)0xFD, 0x02, 0);
                 }
@@ -415,13 +438,16 @@ namespace SqlServerStandIn
             var settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
             {
                 ["Port"] = "14330", ["Login"] = "sa", ["Password"] = "stand-in",
-                ["SqlFolder"] = Path.Combine(AppContext.BaseDirectory, "sql"), ["Database"] = null,
+                ["SqlFolder"] = Path.Combine(AppContext.BaseDirectory, "sql"), ["Database"] = null, ["Trace"] = "false",
             };
             for (var i = 0; i + 1 < args.Length; i += 2)
             {
                 settings[args[i].TrimStart('-')] = args[i + 1];
             }
-            using var server = new Server(int.Parse(settings["Port"]), settings["SqlFolder"], settings["Login"], settings["Password"], settings["Database"]);
+            using var server = new Server(int.Parse(settings["Port"]), settings["SqlFolder"], settings["Login"], settings["Password"], settings["Database"])
+            {
+                Trace = bool.Parse(settings["Trace"]),
+            };
             Console.WriteLine($"SQL Server stand-in listening on 127.0.0.1:{server.Port}");
             Thread.Sleep(Timeout.Infinite);
         }
