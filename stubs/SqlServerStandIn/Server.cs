@@ -39,7 +39,6 @@ namespace SqlServerStandIn
             this.password = password;
             database = new SqliteConnection("Data Source=" + (databaseFile ?? ":memory:"));
             database.Open();
-            database.CreateFunction("ISNULL", (object value, object replacement) => value ?? replacement);
             foreach (var file in Directory.GetFiles(sqlFolder, "*.sql").OrderBy(f => f, StringComparer.Ordinal))
             {
                 using var command = new SqliteCommand(File.ReadAllText(file), database);
@@ -293,7 +292,8 @@ namespace SqlServerStandIn
                 }
                 try
                 {
-                    using var command = new SqliteCommand(sql, database);
+                    // T-SQL's ISNULL(value, replacement) is SQLite's IFNULL.
+                    using var command = new SqliteCommand(Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL("), database);
                     foreach (var (name, value) in parameters)
                     {
                         command.Parameters.AddWithValue(name, value ?? DBNull.Value);

@@ -66,6 +66,14 @@ namespace DRARIVEL.Acctg.Tests
             Assert.Empty(driver.Messages);
             Assert.Equal(new[] { "Level1:4", "Level2:2", "Level3:3", "Level4:1", "Level5:2" }, levels);
         }
+
+        [Fact]
+        public void TheBalanceSheetDrillsDownToTheTransactions()
+        {
+            var (levels, driver) = Drill(ManagedDrillDownType.BalSheet, "BalSheet.xml");
+            Assert.Empty(driver.Messages);
+            Assert.Equal(new[] { "Level1:4", "Level2:1", "Level3:2", "Level4:6", "Level5:2" }, levels);
+        }
     }
 
     public sealed class StandInFixture : IDisposable

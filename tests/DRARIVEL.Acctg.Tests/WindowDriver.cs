@@ -32,9 +32,9 @@ namespace DRARIVEL.Acctg.Tests
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (form.GetType().Name == "MessageBoxForm")
+                if (form.GetType().Name == "MessageBoxForm" || form is ThreadExceptionDialog)
                 {
-                    Messages.Add(string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)) + " " + MessageText(form));
+                    Messages.Add(form.GetType().Name + ": " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)) + " " + MessageText(form));
                     form.Close();
                     return;
                 }
@@ -46,7 +46,9 @@ namespace DRARIVEL.Acctg.Tests
                 acted = true;
                 Window = window;
                 WindowText = window.Text;
-                onShown(window);
+                // Run from the message loop rather than inside this tick, so that the ticks go on
+                // answering message boxes while the action waits on one.
+                window.BeginInvoke(new Action(() => onShown(window)));
             }
         }
 

@@ -62,4 +62,6 @@ FROM tblDLTrans t JOIN tblGL g ON g.sCodeID = t.sCodeIDf_0 JOIN tblFund f ON f.s
 CREATE VIEW vPeriodType AS
 SELECT 'RE' AS sWindow, 1 AS nOrder, 'CurPrdAct' AS sPeriod, 'Current Period Actual' AS sLabel, dtmFrom AS dFrom, dtmTo AS dTo FROM tblReportPeriod
 UNION ALL SELECT 'RE', 2, 'CurYrAct', 'Current Year Actual', dtmYearBegin, dtmTo FROM tblReportPeriod
-UNION ALL SELECT 'RE', 3, 'PriorYrAct', 'Prior Year Actual', dtmPriorFrom, dtmPriorTo FROM tblReportPeriod;
+UNION ALL SELECT 'RE', 3, 'PriorYrAct', 'Prior Year Actual', dtmPriorFrom, dtmPriorTo FROM tblReportPeriod
+UNION ALL SELECT 'BS', 1, 'CurYrBal', 'Current Year', '1900-01-01', dtmTo FROM tblReportPeriod
+UNION ALL SELECT 'BS', 2, 'PriorYrBal', 'Prior Year', '1900-01-01', dtmPriorTo FROM tblReportPeriod;

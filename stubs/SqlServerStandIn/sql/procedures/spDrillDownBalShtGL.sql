@@ -1,0 +1,58 @@
+-- spDrillDownBalShtGL: level 2 of the balance sheet and the trial balance: the GL accounts of a line.
+-- @sSelectIBPListGrp NVARCHAR
+-- @sSelectIBPDrillCodes NVARCHAR
+-- @sSelectNumber NVARCHAR
+-- @sSelectDetailListGrp NVARCHAR
+-- @sSelectDetailListGrpOrd NVARCHAR
+-- @sSelectDetailDrillCodes NVARCHAR
+-- @sSelectDetailGroupCodeTitle NVARCHAR
+-- @sSelectDetailGroupCodeTitleGrp NVARCHAR
+-- @sSelectDetailGroupCodeTitleRaw NVARCHAR
+-- @sSubSeg NVARCHAR
+-- @sSubSegTitle NVARCHAR
+-- @sSubSegSegID NVARCHAR
+-- @sSubSegJoin NVARCHAR
+-- @nIncludeEncumb INT
+-- @sEncCode NVARCHAR
+-- @nGLSelected INT
+-- @nPrintDetail INT
+-- @nFundBalance INT
+-- @nNAEAcct INT
+-- @sTable NVARCHAR
+-- @sGrpJoin NVARCHAR
+-- @sGrpJoinFull NVARCHAR
+-- @sWhere NVARCHAR
+-- @sWhereGroupSet NVARCHAR
+-- @dtmAcctBalBeg NVARCHAR
+-- @dtmCurRptYrBeg NVARCHAR
+-- @dtmFrom NVARCHAR
+-- @dtmTo NVARCHAR
+-- @sSelectIBPListTrans NVARCHAR
+-- @sSelectIBPListTrans2 NVARCHAR
+-- @sSelectIBPUDF NVARCHAR
+-- @sSelectIBPUDFGrp NVARCHAR
+-- @sSelectDetailListTrans NVARCHAR
+-- @sSelectDetailListTrans2 NVARCHAR
+-- @sSubSegTrans NVARCHAR
+-- @sSubSegTrans2 NVARCHAR
+-- @sSecAcctCatg NVARCHAR
+-- @sLevelGLCode NVARCHAR
+-- @sWhereTrans NVARCHAR
+-- @sFSReport NVARCHAR
+-- @sFormatName NVARCHAR
+-- @sSectionType NVARCHAR
+-- @bBegYrBalSelect INT
+-- @bBegPrdBalSelect INT
+-- @bCurPrdBalSelect INT
+-- @bCurYrSelect INT
+-- @bPriorYrSelect INT
+-- @sBegYrBalHeading NVARCHAR
+-- @sBegPrdBalHeading NVARCHAR
+-- @sCurPrdBalHeading NVARCHAR
+-- @sCurYrBalHeading NVARCHAR
+-- @sPriorYrBalHeading NVARCHAR
+-- @bCurEndBalSelect INT
+SELECT sGLTitle AS [GL Account], CAST(SUM(CASE WHEN dtmDocDate <= dtmTo THEN decAmount ELSE 0 END) AS REAL) AS CurYrBal,
+       CAST(SUM(CASE WHEN dtmDocDate <= dtmPriorTo THEN decAmount ELSE 0 END) AS REAL) AS PriorYrBal, CAST(SUM(CASE WHEN dtmDocDate <= dtmTo THEN decAmount ELSE 0 END) AS REAL) AS CurEndBal,
+       Code_0, Code_1, SecAcctCat, SecAcctCat AS SectionType, '' AS [Pseudo Close], ROW_NUMBER() OVER (ORDER BY Code_0) - 1 AS nPosition
+FROM vDLTrans WHERE 1 = 1 /*@sWhere*/ GROUP BY Code_0, Code_1 ORDER BY Code_0;

@@ -1,0 +1,18 @@
+-- spDrillDownBalShtTransaction: level 5 of the balance sheet: the lines of a document.
+-- @dDocID NVARCHAR
+-- @sRecordType NVARCHAR
+-- @sSelectTrans NVARCHAR
+-- @sALSWhere NVARCHAR
+-- @sGrpJoin NVARCHAR
+-- @sUDFJoins NVARCHAR
+-- @sSubSegJoin NVARCHAR
+-- @sSubSegSet NVARCHAR
+-- @sFSReport NVARCHAR
+-- @sFormatName NVARCHAR
+-- @sSecAcctCat NVARCHAR
+-- @nPosted INT
+SELECT sDocNum AS [Document Number], sGLTitle AS Account, sCodeIDf_0 AS GL, sFundTitle AS Fund, sDescription AS Description,
+       CAST(CASE WHEN decAmount >= 0 THEN decAmount ELSE 0 END AS REAL) AS Debit,
+       CAST(CASE WHEN decAmount < 0 THEN -decAmount ELSE 0 END AS REAL) AS Credit,
+       ROW_NUMBER() OVER (ORDER BY nID) - 1 AS nPosition
+FROM vDLTrans WHERE dDocID = @dDocID ORDER BY nID;
