@@ -29,6 +29,29 @@ namespace DRARIVEL.Acctg.Tests
             var levels = new List<string>();
             var driver = new WindowDriver(w =>
             {
+                try
+                {
+                    Walk(w, levels);
+                    more?.Invoke(w, WindowDriver.Field<GridControl>(w, "gridControl1"));
+                }
+                catch (Exception e)
+                {
+                    levels.Add(e.InnerException?.Message ?? e.Message);
+                }
+                finally
+                {
+                    w.Close();
+                }
+            });
+            using (driver)
+            {
+                DrillDownFacade.ShowDrillDown(WindowDriver.SampleAt(file, standIn.Server), IntPtr.Zero, type);
+            }
+            return (levels, driver);
+        }
+
+        private static void Walk(Form w, List<string> levels)
+        {
                 var grid = WindowDriver.Field<GridControl>(w, "gridControl1");
                 for (var depth = 0; depth < 6; depth++)
                 {
@@ -49,14 +72,6 @@ namespace DRARIVEL.Acctg.Tests
                     if (grid.FocusedView == view)
                         break;
                 }
-                more?.Invoke(w, grid);
-                w.Close();
-            });
-            using (driver)
-            {
-                DrillDownFacade.ShowDrillDown(WindowDriver.SampleAt(file, standIn.Server), IntPtr.Zero, type);
-            }
-            return (levels, driver);
         }
 
         [Fact]
@@ -73,6 +88,24 @@ namespace DRARIVEL.Acctg.Tests
             var (levels, driver) = Drill(ManagedDrillDownType.BalSheet, "BalSheet.xml");
             Assert.Empty(driver.Messages);
             Assert.Equal(new[] { "Level1:4", "Level2:1", "Level3:2", "Level4:6", "Level5:2" }, levels);
+        }
+
+        [Theory]
+        [InlineData(ManagedDrillDownType.TBNormal, "TBNorm.xml")]
+        [InlineData(ManagedDrillDownType.AllocTBNormal, "AllocTBNorm.xml")]
+        public void TheTrialBalanceDrillsDownToTheTransactions(ManagedDrillDownType type, string file)
+        {
+            var (levels, driver) = Drill(type, file);
+            Assert.Empty(driver.Messages);
+            Assert.Equal(new[] { "Level1:10", "Level4:3", "Level5:2" }, levels);
+        }
+
+        [Fact]
+        public void TheActivitiesDrillDownToTheDocuments()
+        {
+            var (levels, driver) = Drill(ManagedDrillDownType.Activities, "SA.xml");
+            Assert.Empty(driver.Messages);
+            Assert.Equal(new[] { "Level1:4", "Level2:2", "Level3:3", "Level4:1" }, levels);
         }
     }
 

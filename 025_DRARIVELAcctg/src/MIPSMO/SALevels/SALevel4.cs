@@ -2,12 +2,14 @@ using DevExpress.XtraGrid.Views.Grid;
 using DRARIVEL.Acctg.FinStmt;
 using Microsoft.Data.SqlClient;
 using System.Data;
+using System.Diagnostics;
 using System.Runtime.Versioning;
+using System.Windows.Forms;
 
 namespace DRARIVEL.Acctg.MIPSMO.SALevels
 {
 	/// <summary>
-	/// Level 4 rows for the activities grid: the documents behind a numeric line. It is the last
+	/// Level 4 rows for the activities grid: the documents of the report year behind a numeric line. It is the last
 	/// level, so it has no detail lists.
 	/// </summary>
 	[SupportedOSPlatform("windows")]
@@ -50,10 +52,19 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 				cmd.Parameters["@nPrintSeg"].Value = printSeg;
 				cmd.Parameters["@sSectionAcctCatg"].Value = sectionAcctCatg;
 				cmd.Parameters["@sGLCode"].Value = glCode;
-				cmd.Parameters["@dBeginDate"].Value = inputData.beginDate;
+				cmd.Parameters["@dBeginDate"].Value = inputData.currRptYrDate;
 				cmd.Parameters["@dEndDate"].Value = inputData.endDate;
 
-				new SqlDataAdapter(cmd).Fill(Table);
+				try
+				{
+					new SqlDataAdapter(cmd).Fill(Table);
+				}
+				catch (SqlException sqlException)
+				{
+					// As in the other levels, a server error is shown and the level stays empty.
+					Trace.WriteLine(sqlException.Message);
+					MessageBox.Show(sqlException.Message);
+				}
 			}
 
 			foreach (DataColumn column in Table.Columns)

@@ -54,5 +54,6 @@
 -- @bCurEndBalSelect INT
 SELECT sGLTitle AS [GL Account], CAST(SUM(CASE WHEN dtmDocDate <= dtmTo THEN decAmount ELSE 0 END) AS REAL) AS CurYrBal,
        CAST(SUM(CASE WHEN dtmDocDate <= dtmPriorTo THEN decAmount ELSE 0 END) AS REAL) AS PriorYrBal, CAST(SUM(CASE WHEN dtmDocDate <= dtmTo THEN decAmount ELSE 0 END) AS REAL) AS CurEndBal,
-       Code_0, Code_1, SecAcctCat, SecAcctCat AS SectionType, '' AS [Pseudo Close], ROW_NUMBER() OVER (ORDER BY Code_0) - 1 AS nPosition
+       Code_0, Code_1, SecAcctCat, SecAcctCat AS SectionType, SecAcctCat AS AcctType, '' AS [Pseudo Close],
+       ROW_NUMBER() OVER (ORDER BY Code_0) - 1 AS nPosition
 FROM vDLTrans WHERE 1 = 1 /*@sWhere*/ GROUP BY Code_0, Code_1 ORDER BY Code_0;

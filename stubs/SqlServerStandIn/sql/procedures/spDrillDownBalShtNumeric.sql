@@ -48,9 +48,9 @@
 -- @sPriorYrBalSeq NVARCHAR
 -- @sFSReport NVARCHAR
 -- @sFormatName NVARCHAR
-SELECT n.sPeriod AS Period, n.sLabel AS Description, CAST(SUM(CASE WHEN t.dtmDocDate BETWEEN n.dFrom AND n.dTo THEN t.decAmount ELSE 0 END) AS REAL) AS Amount,
+SELECT n.sLabel AS Period, n.sLabel AS Description, CAST(SUM(CASE WHEN t.dtmDocDate BETWEEN n.dFrom AND n.dTo THEN t.decAmount ELSE 0 END) AS REAL) AS Amount,
        MIN(t.Code_0) AS Code_0, MIN(t.Code_1) AS Code_1, MIN(t.SecAcctCat) AS SecAcctCat,
-       0 AS PrintSeg, 0 AS PrintDetail, n.sLabel AS Numeric, '' AS AcctType,
+       0 AS PrintSeg, 0 AS PrintDetail, n.sLabel AS Numeric, MIN(t.SecAcctCat) AS AcctType,
        ROW_NUMBER() OVER (ORDER BY n.nOrder) - 1 AS nPosition
 FROM vPeriodType n JOIN (SELECT * FROM vDLTrans WHERE 1 = 1 /*@sWhere*/) t
 WHERE n.sWindow = 'BS'
