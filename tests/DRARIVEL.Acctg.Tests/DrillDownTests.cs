@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
@@ -17,6 +18,11 @@ namespace DRARIVEL.Acctg.Tests
 
         public DrillDownTests(StandInFixture fixture) => standIn = fixture.StandIn;
 
+        /// <summary>A click on a toolbar button, as the ToolStrip reports it.</summary>
+        public static void Click(ToolStrip toolbar, int index) =>
+            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(toolbar, new object[] { new ToolStripItemClickedEventArgs(toolbar.Items[index]) });
+
         public static void Key(GridControl grid, Keys key) =>
             typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { new KeyEventArgs(key) });
 
@@ -24,7 +30,7 @@ namespace DRARIVEL.Acctg.Tests
         /// Opens the window, then goes down with Right from the first data row of each level, as
         /// far as the levels go; returns the tables of the levels reached and their row counts.
         /// </summary>
-        private (List<string> Levels, WindowDriver Driver) Drill(ManagedDrillDownType type, string file, Action<Form, GridControl> more = null)
+        private (List<string> Levels, WindowDriver Driver) Drill(ManagedDrillDownType type, string file, Action<Form, GridControl> more = null, string element = null, string value = null)
         {
             var levels = new List<string>();
             var driver = new WindowDriver(w =>
@@ -45,7 +51,7 @@ namespace DRARIVEL.Acctg.Tests
             });
             using (driver)
             {
-                DrillDownFacade.ShowDrillDown(WindowDriver.SampleAt(file, standIn.Server), IntPtr.Zero, type);
+                DrillDownFacade.ShowDrillDown(WindowDriver.SampleAt(file, standIn.Server, element, value), IntPtr.Zero, type);
             }
             return (levels, driver);
         }
@@ -106,6 +112,60 @@ namespace DRARIVEL.Acctg.Tests
             var (levels, driver) = Drill(ManagedDrillDownType.Activities, "SA.xml");
             Assert.Empty(driver.Messages);
             Assert.Equal(new[] { "Level1:4", "Level2:2", "Level3:3", "Level4:1" }, levels);
+        }
+
+        [Fact]
+        public void ResetCollapseAndPrintWorkOnTheDrilledGrid()
+        {
+            object before = null, after = null;
+            bool expandedAfterCollapse = true, groupAfterCollapse = true, groupAfterReset = false;
+            var (levels, driver) = Drill(ManagedDrillDownType.RevenueAndExpenditures, "SRE.xml", (w, grid) =>
+            {
+                var toolbar = WindowDriver.Field<ToolStrip>(w, "tbMain");
+                var view = (GridView)grid.MainView;
+                Click(toolbar, 3);
+                expandedAfterCollapse = Enumerable.Range(0, 4).Any(view.GetMasterRowExpanded);
+                groupAfterCollapse = view.GetRowExpanded(-1);
+                before = grid.DataSource;
+                Click(toolbar, 1);
+                after = grid.DataSource;
+                groupAfterReset = view.GetRowExpanded(-1);
+                Click(toolbar, 0);
+            });
+            Assert.Equal(5, levels.Count);
+            Assert.False(expandedAfterCollapse);
+            Assert.False(groupAfterCollapse);
+            Assert.NotSame(before, after);
+            Assert.Equal(4, ((DataView)after).Count);
+            Assert.True(groupAfterReset);
+            Assert.Equal(1, driver.Previews);
+        }
+
+        [Fact]
+        public void AProcedureErrorIsShownAndTheWindowStaysUsable()
+        {
+            var (levels, driver) = Drill(ManagedDrillDownType.BalSheet, "BalSheet.xml", element: "DLGrpWhere", value: " AND sUnknownColumn = 1");
+            Assert.Contains(driver.Messages, m => m.Contains("no such column: sUnknownColumn"));
+            Assert.Empty(levels);
+            Assert.False(driver.Window.Visible);
+        }
+
+        [Fact]
+        public void LevelOneRoundsWhenAskedAndHidesTheDrillColumns()
+        {
+            DataView data = null;
+            GridView shown = null;
+            Drill(ManagedDrillDownType.RevenueAndExpenditures, "SRE.xml", (w, grid) =>
+            {
+                data = (DataView)grid.DataSource;
+                shown = (GridView)grid.MainView;
+            }, "RoundVal", "1");
+            var grantExpenditures = data.Cast<DataRowView>().Single(r => (string)r["Fund"] == "Grant Fund" && (string)r["Title"] == "Expenditures");
+            Assert.Equal(18750m, grantExpenditures["CurPrdAct"]);
+            Assert.Equal("N0", shown.Columns["CurPrdAct"].DisplayFormat.FormatString);
+            Assert.Equal(new[] { "Fund", "Title", "CurPrdAct", "CurYrAct" }, shown.Columns.Where(c => c.VisibleIndex >= 0).OrderBy(c => c.VisibleIndex).Select(c => c.FieldName));
+            Assert.Equal(0, shown.Columns["Fund"].GroupIndex);
+            Assert.Equal(1, shown.Columns["Title"].GroupIndex);
         }
     }
 

@@ -18,6 +18,7 @@ namespace DRARIVEL.Acctg.Tests
         private bool acted;
 
         public List<string> Messages { get; } = new List<string>();
+        public int Previews { get; private set; }
         public Form Window { get; private set; }
         public string WindowText { get; private set; }
 
@@ -32,6 +33,12 @@ namespace DRARIVEL.Acctg.Tests
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
+                if (form is PrintPreviewDialog preview && preview.Visible)
+                {
+                    Previews++;
+                    form.Close();
+                    return;
+                }
                 if (form.GetType().Name == "MessageBoxForm" || form is ThreadExceptionDialog)
                 {
                     Messages.Add(form.GetType().Name + ": " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)) + " " + MessageText(form));
@@ -61,11 +68,14 @@ namespace DRARIVEL.Acctg.Tests
         public static string Sample(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "samples", name);
 
         /// <summary>A copy of a sample file whose Server is the given one.</summary>
-        public static string SampleAt(string name, string server)
+        public static string SampleAt(string name, string server, string element = null, string value = null)
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "-" + name);
             var text = File.ReadAllText(Sample(name));
-            File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(text, "<Server>[^<]*</Server>", "<Server>" + server + "</Server>"));
+            text = System.Text.RegularExpressions.Regex.Replace(text, "<Server>[^<]*</Server>", "<Server>" + server + "</Server>");
+            if (element != null)
+                text = System.Text.RegularExpressions.Regex.Replace(text, $"<{element}>[^<]*</{element}>", $"<{element}>{value}</{element}>");
+            File.WriteAllText(path, text);
             return path;
         }
 
