@@ -87,7 +87,7 @@ namespace SqlServerStandIn
                         var response = message.Type switch
                         {
                             TdsPackets.PreLogin => PreLoginResponse(),
-                            TdsPackets.Login7 => LoginResponse(message.Data, out _),
+                            TdsPackets.Login7 => LoginResponse(message.Data),
                             TdsPackets.SqlBatch => Batch(message.Data),
                             TdsPackets.Rpc => Rpc(message.Data),
                             TdsPackets.Attention => Attention(),
@@ -139,7 +139,7 @@ namespace SqlServerStandIn
             return result.ToArray();
         }
 
-        private byte[] LoginResponse(byte[] data, out string databaseName)
+        private byte[] LoginResponse(byte[] data)
         {
             var r = new TdsReader(data);
             string Field(int at)
@@ -158,7 +158,7 @@ namespace SqlServerStandIn
             var passwordBytes = data.AsSpan(passwordOffset, passwordLength * 2).ToArray()
                 .Select(b => (byte)((((b ^ 0xA5) & 0x0F) << 4) | ((b ^ 0xA5) >> 4))).ToArray();
             var givenPassword = Encoding.Unicode.GetString(passwordBytes);
-            databaseName = Field(68);
+            var databaseName = Field(68);
 
             var w = new TdsWriter();
             if (user != login || givenPassword != password)
@@ -168,8 +168,7 @@ namespace SqlServerStandIn
                 return w.ToArray();
             }
 
-            var name = databaseName;
-            w.Token(0xE3, t => { t.Byte(1); t.BVarChar(name); t.BVarChar("master"); });
+            w.Token(0xE3, t => { t.Byte(1); t.BVarChar(databaseName); t.BVarChar("master"); });
             w.Token(0xE3, t => { t.Byte(7); t.Byte(5); t.Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); t.Byte(0); });
             w.Token(0xE3, t => { t.Byte(4); t.BVarChar("4096"); t.BVarChar("4096"); });
             w.Token(0xAD, t =>

@@ -58,26 +58,26 @@ namespace DRARIVEL.Acctg.Tests
 
         private static void Walk(Form w, List<string> levels)
         {
-                var grid = WindowDriver.Field<GridControl>(w, "gridControl1");
-                for (var depth = 0; depth < 6; depth++)
+            var grid = WindowDriver.Field<GridControl>(w, "gridControl1");
+            for (var depth = 0; depth < 6; depth++)
+            {
+                var view = (GridView)grid.FocusedView;
+                var table = (view.DataSource as DataView)?.Table;
+                if (table == null)
+                    break;
+                levels.Add(table.TableName + ":" + table.Rows.Count);
+                var handle = 0;
+                for (var i = 0; view.GetVisibleRowHandle(i) != GridControl.InvalidRowHandle; i++)
                 {
-                    var view = (GridView)grid.FocusedView;
-                    var table = (view.DataSource as DataView)?.Table;
-                    if (table == null)
-                        break;
-                    levels.Add(table.TableName + ":" + table.Rows.Count);
-                    var handle = 0;
-                    for (var i = 0; view.GetVisibleRowHandle(i) != GridControl.InvalidRowHandle; i++)
-                    {
-                        handle = view.GetVisibleRowHandle(i);
-                        if (handle >= 0)
-                            break;
-                    }
-                    view.FocusedRowHandle = handle;
-                    Key(grid, Keys.Right);
-                    if (grid.FocusedView == view)
+                    handle = view.GetVisibleRowHandle(i);
+                    if (handle >= 0)
                         break;
                 }
+                view.FocusedRowHandle = handle;
+                Key(grid, Keys.Right);
+                if (grid.FocusedView == view)
+                    break;
+            }
         }
 
         [Fact]
