@@ -31,11 +31,19 @@ switch (args.FirstOrDefault())
 {
     case "mount":
         Mount(HostType.Core, args[1]);
-        NodesMediator.Instance.Get<IReportingComponent>().ReportInstallation(new InstallationReport
+        try
         {
-            ApplicationName = "Selrofen DRARIVEL Workstation", InstallationUpgradeCode = installationUpgradeCode,
-            Version = "1.0", InstalledOn = DateTime.UtcNow,
-        }, 5000);
+            NodesMediator.Instance.Get<IReportingComponent>().ReportInstallation(new InstallationReport
+            {
+                ApplicationName = "Selrofen DRARIVEL Workstation", InstallationUpgradeCode = installationUpgradeCode,
+                Version = "1.0", InstalledOn = DateTime.UtcNow,
+            }, 5000);
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine($"Mounted; the report failed with {e.GetType().Name}: {e.Message}");
+            return 2;
+        }
         Console.WriteLine("Mounted and reported the installation.");
         break;
     case "install":

@@ -11,13 +11,12 @@ namespace DevExpress.XtraGrid
 {
     using DevExpress.XtraGrid.Columns;
 
-    public enum ColumnSortMode { Default, Value, DisplayText, Custom }
+    public enum ColumnSortMode { Default, Custom }
 
     public class GridGroupSummaryItem
     {
         public SummaryItemType SummaryType { get; set; }
         public string FieldName { get; set; }
-        public GridColumn ShowInGroupColumnFooter { get; set; }
         public string DisplayFormat { get; set; } = "{0}";
     }
 
@@ -29,7 +28,7 @@ namespace DevExpress.XtraGrid
 
         public GridGroupSummaryItem Add(SummaryItemType summaryType, string fieldName, GridColumn showInColumn)
         {
-            var item = new GridGroupSummaryItem { SummaryType = summaryType, FieldName = fieldName, ShowInGroupColumnFooter = showInColumn };
+            var item = new GridGroupSummaryItem { SummaryType = summaryType, FieldName = fieldName };
             items.Add(item);
             return item;
         }

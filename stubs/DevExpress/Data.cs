@@ -16,16 +16,16 @@ namespace DevExpress.Data
         bool IsMasterRowEmpty(int index, int relationIndex);
     }
 
-    public enum SummaryItemType { None, Sum, Min, Max, Count, Average, Custom }
+    public enum SummaryItemType { None, Sum }
 
     public enum ColumnSortOrder { None, Ascending, Descending }
 }
 
 namespace DevExpress.Utils
 {
-    public enum FormatType { None, Numeric, DateTime, Custom }
+    public enum FormatType { None, Numeric }
 
-    public enum DefaultBoolean { True, False, Default }
+    public enum DefaultBoolean { False, Default }
 
     /// <summary>
     /// How a value is turned into display text.
@@ -88,7 +88,7 @@ namespace DevExpress.Utils.Menu
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum BorderStyles { Default, NoBorder, Simple, Flat }
+    public enum BorderStyles { Default, NoBorder }
 }
 
 namespace DevExpress.XtraEditors.Repository
@@ -123,7 +123,7 @@ namespace DevExpress.XtraEditors.Repository
 
 namespace DevExpress.XtraPrinting
 {
-    public enum ActionAfterExport { None, AskUser, Open }
+    public enum ActionAfterExport { None, AskUser }
 
     public class PrintPreviewExportOptions
     {

@@ -186,7 +186,7 @@ namespace DevExpress.XtraGrid
                     menu = new GridViewColumnMenu(hit.View);
                     menu.Init(hit.Column);
                 }
-                var args = new PopupMenuShowingEventArgs(e.Location, menu, hit);
+                var args = new PopupMenuShowingEventArgs(e.Location, menu);
                 hit.View.RaisePopupMenuShowing(args);
                 if (args.Allow && args.Menu != null)
                 {

@@ -52,8 +52,6 @@ namespace DevExpress.XtraGrid.Views.Base
     public class CustomColumnSortEventArgs : EventArgs
     {
         public GridColumn Column { get; internal set; }
-        public object Value1 { get; internal set; }
-        public object Value2 { get; internal set; }
         public int ListSourceRowIndex1 { get; internal set; }
         public int ListSourceRowIndex2 { get; internal set; }
         public int Result { get; set; }
@@ -67,9 +65,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 {
     using DevExpress.XtraGrid.Views.Base;
 
-    public enum DrawFocusRectStyle { None, CellFocus, RowFocus }
+    public enum DrawFocusRectStyle { CellFocus, RowFocus }
 
-    public enum GroupFooterShowMode { Hidden, VisibleIfExpanded, VisibleAlways }
+    public enum GroupFooterShowMode { VisibleIfExpanded, VisibleAlways }
 
     public class GridOptionsView
     {
@@ -99,16 +97,14 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class PopupMenuShowingEventArgs : EventArgs
     {
-        public PopupMenuShowingEventArgs(Point point, GridViewMenu menu, GridHitInfo hitInfo)
+        public PopupMenuShowingEventArgs(Point point, GridViewMenu menu)
         {
             Point = point;
             Menu = menu;
-            HitInfo = hitInfo;
         }
 
         public Point Point { get; }
         public GridViewMenu Menu { get; set; }
-        public GridHitInfo HitInfo { get; }
         public bool Allow { get; set; } = true;
     }
 
@@ -191,7 +187,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             Invalidate();
         }
 
-        public object GetListSourceRowCellValue(int listIndex, string fieldName)
+        internal object GetListSourceRowCellValue(int listIndex, string fieldName)
         {
             var item = List[listIndex];
             if (item is DataRowView rowView)
@@ -507,7 +503,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var value2 = GetListSourceRowCellValue(b, column.FieldName);
             if (column.SortMode == ColumnSortMode.Custom && CustomColumnSort != null)
             {
-                var e = new CustomColumnSortEventArgs { Column = column, Value1 = value1, Value2 = value2, ListSourceRowIndex1 = a, ListSourceRowIndex2 = b };
+                var e = new CustomColumnSortEventArgs { Column = column, ListSourceRowIndex1 = a, ListSourceRowIndex2 = b };
                 CustomColumnSort(this, e);
                 if (e.Handled)
                 {
@@ -525,7 +521,7 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
 
     public enum GridHitTest
     {
-        None, EmptyArea, Column, ColumnEdge, ColumnButton, ColumnFilterButton, RowCell, RowIndicator,
+        EmptyArea, Column, ColumnEdge, ColumnButton, ColumnFilterButton, RowCell, RowIndicator,
         EmptyRow, GroupRow, GroupRowExpandCollapse, MasterRowButton, FooterCell, FilterPanel, Grid, CustomizationForm
     }
 

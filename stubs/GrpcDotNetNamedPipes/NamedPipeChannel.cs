@@ -1,5 +1,5 @@
-// Stand-in for the outside package GrpcDotNetNamedPipes (not served by any registry): gRPC unary
-// calls over a named pipe (System.IO.Pipes), one call per connection. Only the members the updates
+// Stand-in for the outside package GrpcDotNetNamedPipes (not served by any registry): blocking gRPC
+// unary calls over a named pipe (System.IO.Pipes), one call per connection. Only the members the updates
 // client calls are here.
 using System.IO.Pipes;
 using Grpc.Core;
@@ -23,14 +23,7 @@ namespace GrpcDotNetNamedPipes
         public override TResponse BlockingUnaryCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options, TRequest request)
         {
             using var pipe = new NamedPipeClientStream(serverName, pipeName, PipeDirection.InOut);
-            if (options.Deadline.HasValue)
-            {
-                pipe.Connect((int)Math.Max(0, (options.Deadline.Value - DateTime.UtcNow).TotalMilliseconds));
-            }
-            else
-            {
-                pipe.Connect();
-            }
+            pipe.Connect();
 
             PipeFrames.Write(pipe, System.Text.Encoding.UTF8.GetBytes(method.FullName));
             PipeFrames.Write(pipe, PipeFrames.Serialize(method.RequestMarshaller, request));
@@ -46,19 +39,16 @@ namespace GrpcDotNetNamedPipes
         }
 
         public override AsyncUnaryCall<TResponse> AsyncUnaryCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options, TRequest request)
-        {
-            var response = Task.Run(() => BlockingUnaryCall(method, host, options, request));
-            return new AsyncUnaryCall<TResponse>(response, Task.FromResult(new Metadata()), () => Status.DefaultSuccess, () => new Metadata(), () => { });
-        }
+            => throw new NotSupportedException("Only blocking unary calls are supported.");
 
         public override AsyncServerStreamingCall<TResponse> AsyncServerStreamingCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options, TRequest request)
-            => throw new NotSupportedException("Only unary calls are supported.");
+            => throw new NotSupportedException("Only blocking unary calls are supported.");
 
         public override AsyncClientStreamingCall<TRequest, TResponse> AsyncClientStreamingCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options)
-            => throw new NotSupportedException("Only unary calls are supported.");
+            => throw new NotSupportedException("Only blocking unary calls are supported.");
 
         public override AsyncDuplexStreamingCall<TRequest, TResponse> AsyncDuplexStreamingCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options)
-            => throw new NotSupportedException("Only unary calls are supported.");
+            => throw new NotSupportedException("Only blocking unary calls are supported.");
     }
 
     /// <summary>

@@ -90,7 +90,6 @@ namespace GrpcDotNetNamedPipes
 
                 PipeFrames.Write(pipe, new[] { (byte)status });
                 PipeFrames.Write(pipe, response);
-                pipe.WaitForPipeDrain();
             }
         }
 

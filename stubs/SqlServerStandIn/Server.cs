@@ -27,7 +27,7 @@ namespace SqlServerStandIn
 
         private record Procedure(string Name, List<(string Name, string Type)> Parameters, string Body);
 
-        private enum Kind { NVarChar, Int, SmallInt, Decimal, DateTime, Bit }
+        private enum Kind { NVarChar, Int, SmallInt, Decimal, DateTime }
 
         private record Column(string Name, Kind Kind);
 
@@ -204,7 +204,7 @@ namespace SqlServerStandIn
             var r = new TdsReader(data);
             r.SkipAllHeaders();
             var nameLength = r.UShort();
-            var name = nameLength == 0xFFFF ? (r.UShort() == 10 ? "sp_executesql" : "unsupported") : r.Unicode(nameLength);
+            var name = nameLength == 0xFFFF ? "#" + r.UShort() : r.Unicode(nameLength);
             r.UShort();
             var arguments = new List<(string Name, object Value)>();
             while (!r.End && r.Byte() is var length and not 0x80 and not 0xFF)
@@ -219,10 +219,6 @@ namespace SqlServerStandIn
             if (name.StartsWith("sp_procedure_params", StringComparison.OrdinalIgnoreCase))
             {
                 DescribeParameters(w, (string)arguments.First(a => a.Name == "@procedure_name").Value);
-            }
-            else if (name == "sp_executesql")
-            {
-                Execute(w, (string)arguments[0].Value, arguments.Skip(2).ToDictionary(a => a.Name, a => a.Value), null, inProcedure: true);
             }
             else if (procedures.TryGetValue(name, out var procedure))
             {
@@ -266,14 +262,9 @@ namespace SqlServerStandIn
                 rows.Add(new object[] { "@RETURN_VALUE", 4L, 3L, 8L, null, 10L, 0L, null, null, "int", null, null, null, null });
                 foreach (var (name, type) in procedure.Parameters)
                 {
-                    var (managed, typeName, length, precision, scale) = type switch
-                    {
-                        "INT" => (8L, "int", (object)null, 10L, 0L),
-                        "DECIMAL" => (5L, "decimal", null, 19L, 4L),
-                        "DATETIME" => (4L, "datetime", null, 23L, 3L),
-                        "BIT" => (2L, "bit", null, 1L, 0L),
-                        _ => (12L, "nvarchar", (object)-1L, 0L, 0L),
-                    };
+                    var (managed, typeName, length, precision, scale) = type == "INT"
+                        ? (8L, "int", (object)null, 10L, 0L)
+                        : (12L, "nvarchar", (object)-1L, 0L, 0L);
                     rows.Add(new object[] { name, 1L, 0L, managed, length, precision, scale, null, null, typeName, null, null, null, 0L });
                 }
             }
@@ -346,7 +337,6 @@ namespace SqlServerStandIn
             }
             var sample = rows.Select(r => r[ordinal]).FirstOrDefault(v => v != null);
             if (declared.Contains("DATE") || declared.Contains("TIME")) return Kind.DateTime;
-            if (declared.Contains("BIT") || declared.Contains("BOOL")) return Kind.Bit;
             if (declared.Contains("DEC") || declared.Contains("NUM") || declared.Contains("MONEY") || sample is double) return Kind.Decimal;
             if (declared.Contains("INT") || sample is long) return Kind.Int;
             return Kind.NVarChar;
@@ -368,7 +358,6 @@ namespace SqlServerStandIn
                     case Kind.SmallInt: w.Byte(0x26); w.Byte(2); break;
                     case Kind.Decimal: w.Byte(0x6A); w.Byte(9); w.Byte(19); w.Byte(2); break;
                     case Kind.DateTime: w.Byte(0x6F); w.Byte(8); break;
-                    case Kind.Bit: w.Byte(0x68); w.Byte(1); break;
                     default: w.Byte(0xE7); w.UShort(8000); w.Bytes(Collation); break;
                 }
                 w.BVarChar(column.Name);
@@ -396,7 +385,6 @@ namespace SqlServerStandIn
             {
                 case Kind.Int: w.Byte(4); w.Int(Convert.ToInt32(value, culture)); break;
                 case Kind.SmallInt: w.Byte(2); w.UShort((ushort)Convert.ToInt16(value, culture)); break;
-                case Kind.Bit: w.Byte(1); w.Byte(Convert.ToBoolean(value, culture) ? (byte)1 : (byte)0); break;
                 case Kind.Decimal:
                 {
                     var unscaled = (long)Math.Round(Convert.ToDecimal(value, culture) * 100m);

@@ -199,64 +199,15 @@ namespace SqlServerStandIn
             var type = Byte();
             switch (type)
             {
-                case 0x26: // INTN
+                case 0x26: // INTN (int parameters)
                 {
                     Byte();
-                    var length = Byte();
-                    return length switch { 0 => null, 1 => (long)Byte(), 2 => (long)(short)UShort(), 4 => (long)Int(), _ => Long() };
+                    return Byte() == 0 ? null : (long)Int();
                 }
-                case 0x30: return (long)Byte();
-                case 0x34: return (long)(short)UShort();
-                case 0x38: return (long)Int();
-                case 0x7F: return Long();
-                case 0x32: return (long)Byte();
-                case 0x68: // BITN
-                {
-                    Byte();
-                    return Byte() == 0 ? null : (long)Byte();
-                }
-                case 0x6A:
-                case 0x6C: // DECIMALN, NUMERICN
-                {
-                    Byte();
-                    Byte();
-                    var scale = Byte();
-                    var length = Byte();
-                    if (length == 0)
-                    {
-                        return null;
-                    }
-                    var positive = Byte() == 1;
-                    var magnitude = new System.Numerics.BigInteger(Bytes(length - 1), isUnsigned: true);
-                    var value = (decimal)magnitude / (decimal)Math.Pow(10, scale);
-                    return (double)(positive ? value : -value);
-                }
-                case 0x6D: // FLTN
-                {
-                    Byte();
-                    var length = Byte();
-                    return length == 0 ? null : length == 4 ? BitConverter.ToSingle(Bytes(4)) : BitConverter.ToDouble(Bytes(8));
-                }
-                case 0x6F: // DATETIMN
-                {
-                    Byte();
-                    var length = Byte();
-                    if (length == 0)
-                    {
-                        return null;
-                    }
-                    var days = length == 4 ? UShort() : Int();
-                    var ticks = length == 4 ? UShort() * 60L * 300 : Int();
-                    return new DateTime(1900, 1, 1).AddDays(days).AddMilliseconds(ticks * 10 / 3.0).ToString("yyyy-MM-dd HH:mm:ss");
-                }
-                case 0xE7:
-                case 0xEF:
-                case 0xA7:
-                case 0xAF: // NVARCHAR, NCHAR, BIGVARCHAR, BIGCHAR
+                case 0xE7: // NVARCHAR
                 {
                     var maxLength = UShort();
                     Bytes(5);
-                    var unicode = type == 0xE7 || type == 0xEF;
                     byte[] bytes;
                     if (maxLength == 0xFFFF)
                     {
@@ -267,7 +218,7 @@ namespace SqlServerStandIn
                         var length = UShort();
                         bytes = length == 0xFFFF ? null : Bytes(length);
                     }
-                    return bytes == null ? null : unicode ? Encoding.Unicode.GetString(bytes) : Encoding.Latin1.GetString(bytes);
+                    return bytes == null ? null : Encoding.Unicode.GetString(bytes);
                 }
                 default:
                     throw new NotSupportedException($"Parameter type 0x{type:X2} is not supported by the stand-in.");

@@ -27,8 +27,9 @@ namespace DRARIVEL.Acctg.Tests
             typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { new KeyEventArgs(key) });
 
         /// <summary>
-        /// Opens the window, then goes down with Right from the first data row of each level, as
-        /// far as the levels go; returns the tables of the levels reached and their row counts.
+        /// Opens the window, then goes down with Right from the first data row of each level that
+        /// has a level below it, as far as the levels go; returns the tables of the levels reached
+        /// and their row counts.
         /// </summary>
         private (List<string> Levels, WindowDriver Driver) Drill(ManagedDrillDownType type, string file, Action<Form, GridControl> more = null, string element = null, string value = null)
         {
@@ -66,15 +67,13 @@ namespace DRARIVEL.Acctg.Tests
                 if (table == null)
                     break;
                 levels.Add(table.TableName + ":" + table.Rows.Count);
-                var handle = 0;
-                for (var i = 0; view.GetVisibleRowHandle(i) != GridControl.InvalidRowHandle; i++)
+                for (var i = 0; grid.FocusedView == view && view.GetVisibleRowHandle(i) != GridControl.InvalidRowHandle; i++)
                 {
-                    handle = view.GetVisibleRowHandle(i);
-                    if (handle >= 0)
-                        break;
+                    if (view.GetVisibleRowHandle(i) < 0)
+                        continue;
+                    view.FocusedRowHandle = view.GetVisibleRowHandle(i);
+                    Key(grid, Keys.Right);
                 }
-                view.FocusedRowHandle = handle;
-                Key(grid, Keys.Right);
                 if (grid.FocusedView == view)
                     break;
             }
@@ -103,7 +102,7 @@ namespace DRARIVEL.Acctg.Tests
         {
             var (levels, driver) = Drill(type, file);
             Assert.Empty(driver.Messages);
-            Assert.Equal(new[] { "Level1:10", "Level4:3", "Level5:2" }, levels);
+            Assert.Equal(new[] { "Level1:10", "Level4:6", "Level5:2" }, levels);
         }
 
         [Fact]
@@ -112,6 +111,39 @@ namespace DRARIVEL.Acctg.Tests
             var (levels, driver) = Drill(ManagedDrillDownType.Activities, "SA.xml");
             Assert.Empty(driver.Messages);
             Assert.Equal(new[] { "Level1:4", "Level2:2", "Level3:3", "Level4:1" }, levels);
+        }
+
+        /// <summary>
+        /// Expands every row of every level: the documents that a row of the level above them opens
+        /// add up to that row's amount, whatever its period.
+        /// </summary>
+        [Theory]
+        [InlineData(ManagedDrillDownType.RevenueAndExpenditures, "SRE.xml", "Level3", "Amount")]
+        [InlineData(ManagedDrillDownType.BalSheet, "BalSheet.xml", "Level3", "Amount")]
+        [InlineData(ManagedDrillDownType.Activities, "SA.xml", "Level3", "Amount")]
+        [InlineData(ManagedDrillDownType.TBNormal, "TBNorm.xml", "Level1", "CurEndBal")]
+        public void TheDocumentsOfEveryRowAddUpToItsAmount(ManagedDrillDownType type, string file, string documentParent, string amountColumn)
+        {
+            var pairs = new List<(decimal Amount, decimal Documents)>();
+            void Open(GridView view)
+            {
+                var table = ((DataView)view.DataSource).Table;
+                for (var handle = 0; handle < table.Rows.Count; handle++)
+                {
+                    view.SetMasterRowExpanded(handle, true);
+                    var detail = view.GetDetailView(handle, 0) as GridView;
+                    if (table.TableName == documentParent)
+                        pairs.Add((Convert.ToDecimal(view.GetDataRow(handle)[amountColumn]),
+                            detail == null ? 0m : ((DataView)detail.DataSource).Table.Rows.Cast<DataRow>().Sum(r => Convert.ToDecimal(r["Applied Amount"]))));
+                    else if (detail != null)
+                        Open(detail);
+                }
+            }
+
+            var (_, driver) = Drill(type, file, (w, grid) => Open((GridView)grid.MainView));
+            Assert.Empty(driver.Messages);
+            Assert.Contains(pairs, p => p.Documents != 0);
+            Assert.All(pairs, p => Assert.Equal(p.Amount, p.Documents));
         }
 
         [Fact]

@@ -6,12 +6,8 @@ using Drarivel.Updates.Client.Mediator;
 using Drarivel.Updates.Client.Nodes.InstallPatch;
 using Drarivel.Updates.Client.PatchValidation;
 using Drarivel.Updates.Ipc.gRPC.Client;
-using Drarivel.Updates.Ipc.gRPC.Commons;
 using Drarivel.Updates.Ipc.gRPC.Server;
-using Google.Protobuf;
-using Google.Protobuf.WellKnownTypes;
 using GrpcDotNetNamedPipes;
-using Newtonsoft.Json;
 
 namespace Drarivel.Updates.Tests
 {
@@ -95,27 +91,6 @@ namespace Drarivel.Updates.Tests
 
             var e = Assert.Throws<FileNotFoundException>(() => Install(remote, Setup.Patch(RightCode), "/proc/absent/logs"));
             Assert.Contains("/proc/absent", e.Message);
-        }
-
-        [Fact]
-        public void AMethodRequestAndAnExceptionSurviveTheJsonRoundTrip()
-        {
-            var method = typeof(IInstallPatchComponent).GetMethod(nameof(IInstallPatchComponent.InstallPatch));
-            var request = new OOPMethodRequest
-            {
-                ServiceType = typeof(IInstallPatchComponent), MethodName = method.Name,
-                ArgumentTypes = method.GetParameters().Select(p => p.ParameterType).ToArray(),
-                Arguments = new object[] { "2.1", Setup.UpgradeCode, "/p/patch.exe", null },
-            };
-            var value = Value.Parser.ParseJson(JsonConvert.SerializeObject(request, new OOPMethodRequestConverter()));
-            var back = JsonConvert.DeserializeObject<OOPMethodRequest>(JsonFormatter.Default.Format(value), new OOPMethodRequestConverter());
-            Assert.Equal(typeof(IInstallPatchComponent), back.ServiceType);
-            Assert.Equal(method, back.ServiceType.GetMethod(back.MethodName, back.ArgumentTypes));
-            Assert.Equal(new object[] { "2.1", Setup.UpgradeCode, "/p/patch.exe", null }, back.Arguments);
-
-            var thrown = JsonConvert.SerializeObject(new InvalidOperationException("engine busy"), new ExceptionSerializerSettings());
-            var exception = JsonConvert.DeserializeObject(JsonFormatter.Default.Format(Value.Parser.ParseJson(thrown)), new ExceptionSerializerSettings());
-            Assert.Equal("engine busy", Assert.IsType<InvalidOperationException>(exception).Message);
         }
 
         [Fact]

@@ -13,6 +13,8 @@ using System.Data;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -42,6 +44,7 @@ namespace DRARIVEL.Acctg.FinStmt
         DevExpress.XtraPrinting.PrintableComponentLink printableComponentLink1;
         System.Windows.Forms.ToolTip toolTipClose;
         System.Windows.Forms.ToolTip toolTipHelp;
+        System.Windows.Forms.HelpProvider helpProvider1;
         private System.ComponentModel.IContainer components;
 
         Color RowStyle1;
@@ -77,6 +80,7 @@ namespace DRARIVEL.Acctg.FinStmt
             Text = Text + " : " + inputData.ReportName;
             toolTipClose.SetToolTip(btnClose, "Close (Ctrl + L)");
             toolTipHelp.SetToolTip(btnHelp, "Help (Ctrl + H)");
+            SetupHelp();
         }
 
         protected override void Dispose(bool disposing)
@@ -106,6 +110,7 @@ namespace DRARIVEL.Acctg.FinStmt
             printableComponentLink1 = new DevExpress.XtraPrinting.PrintableComponentLink(components);
             toolTipClose = new System.Windows.Forms.ToolTip(components);
             toolTipHelp = new System.Windows.Forms.ToolTip(components);
+            helpProvider1 = new System.Windows.Forms.HelpProvider();
             SuspendLayout();
 
             gridControl1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
@@ -136,7 +141,7 @@ namespace DRARIVEL.Acctg.FinStmt
             btnClose.Size = new Size(90, 29);
             btnClose.TabIndex = 1;
             btnClose.Text = "Close";
-            btnClose.Click += (s, e) => Close();
+            btnClose.Click += new EventHandler(btnClose_Click);
 
             btnHelp.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             btnHelp.Location = new Point(767, 551);
@@ -144,6 +149,7 @@ namespace DRARIVEL.Acctg.FinStmt
             btnHelp.Size = new Size(90, 29);
             btnHelp.TabIndex = 2;
             btnHelp.Text = "Help";
+            btnHelp.Click += new EventHandler(btnHelp_Click);
 
             tbMain.ImageList = imageList1;
             tbMain.Items.AddRange(new ToolStripItem[] { tbPrint, tbReset, tbSeparator, tbCollapse, tbColor });
@@ -186,6 +192,9 @@ namespace DRARIVEL.Acctg.FinStmt
             ShowIcon = false;
             ShowInTaskbar = false;
             Text = "Statement of Activities Drill Down";
+            helpProvider1.SetHelpKeyword(this, "Drill Down");
+            helpProvider1.SetHelpNavigator(this, HelpNavigator.Topic);
+            helpProvider1.SetShowHelp(this, true);
             WindowState = FormWindowState.Maximized;
             ResumeLayout(false);
             PerformLayout();
@@ -252,6 +261,8 @@ namespace DRARIVEL.Acctg.FinStmt
 
                 inputData.beginDate = root.SelectSingleNode("DateFrom").InnerText;
                 inputData.endDate = root.SelectSingleNode("DateTo").InnerText;
+                inputData.priorBegYr = root.SelectSingleNode("DatePriorBegYr").InnerText;
+                inputData.priorEndYr = root.SelectSingleNode("DatePriorEndYr").InnerText;
                 inputData.currRptYrDate = root.SelectSingleNode("DateCurrRptYr").InnerText;
                 inputData.balBeginDate = root.SelectSingleNode("DateBalBegin").InnerText;
                 inputData.rptWhere = root.SelectSingleNode("RptWhere").InnerText;
@@ -389,7 +400,6 @@ namespace DRARIVEL.Acctg.FinStmt
                 case "Level4":
                     gridView.Appearance.Row.BackColor = RowStyle4;
                     gridView.OptionsView.ShowFooter = true;
-                    ((SALevel4)dataView).LevelGridView = gridView;
                     break;
             }
 
@@ -432,6 +442,16 @@ namespace DRARIVEL.Acctg.FinStmt
             }
         }
 
+        void btnClose_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        void btnHelp_Click(object sender, EventArgs e)
+        {
+            showHelp();
+        }
+
         void tbMain_ButtonClick(object sender, ToolStripItemClickedEventArgs e)
         {
             switch (tbMain.Items.IndexOf(e.ClickedItem))
@@ -440,6 +460,11 @@ namespace DRARIVEL.Acctg.FinStmt
                     printingSystem1.Links[0].PaperKind = new PrinterSettings().DefaultPageSettings.PaperSize.Kind;
                     printingSystem1.Links[0].Landscape = true;
                     printingSystem1.Links[0].CreateDocument();
+                    if (Utils.IsHostMode())
+                    {
+                        printingSystem1.ExportOptions.PrintPreview.ActionAfterExport = ActionAfterExport.AskUser;
+                        printingSystem1.ExportOptions.PrintPreview.ShowOptionsBeforeExport = false;
+                    }
                     printableComponentLink1.ShowPreview();
                     break;
                 case 1: //Reset
@@ -519,6 +544,38 @@ namespace DRARIVEL.Acctg.FinStmt
             {
                 Close();
             }
+            else if (e.KeyCode == Keys.H && e.Control)
+            {
+                showHelp();
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// Help comes from FundAccounting.chm in the Help folder beside the last PROGS folder of the
+        /// assembly path, as in the other drill-down windows; without that file there is no help.
+        /// </summary>
+        void SetupHelp()
+        {
+            string helpPath = GetHelpPath();
+            if (File.Exists(helpPath))
+                helpProvider1.HelpNamespace = helpPath;
+        }
+
+        string GetHelpPath()
+        {
+            string exePath = Assembly.GetExecutingAssembly().Location.ToUpper();
+            int progsIdx = exePath.LastIndexOf(@"PROGS", exePath.Length - 1);
+            if (progsIdx != -1)
+                return exePath.Substring(0, progsIdx - 1) + @"\Help\FundAccounting.chm";
+            return "";
+        }
+
+        void showHelp()
+        {
+            string helpPath = GetHelpPath();
+            if (File.Exists(helpPath))
+                Help.ShowHelp(this, helpPath, HelpNavigator.Topic, "Drill Down");
         }
     }
 }

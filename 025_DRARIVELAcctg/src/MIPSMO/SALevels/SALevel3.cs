@@ -205,7 +205,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 			{
 				bArrExpanded[nMasterRowPos] = true;
 
-				SALevel4 lvl4_View = new SALevel4(glCode, inputData);
+				SALevel4 lvl4_View = new SALevel4(glCode, inputData, dr["NumericType"].ToString().Trim());
 				// Code columns are gathered in this order: IBP codes, drill codes, cross-tab, sub
 				// segments. Each row's filter follows that order.
 				StringBuilder level4Codes = new StringBuilder(inputData.ibpCodesGrp);

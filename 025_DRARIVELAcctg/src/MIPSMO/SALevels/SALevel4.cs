@@ -1,4 +1,3 @@
-using DevExpress.XtraGrid.Views.Grid;
 using DRARIVEL.Acctg.FinStmt;
 using Microsoft.Data.SqlClient;
 using System.Data;
@@ -9,21 +8,24 @@ using System.Windows.Forms;
 namespace DRARIVEL.Acctg.MIPSMO.SALevels
 {
 	/// <summary>
-	/// Level 4 rows for the activities grid: the documents of the report year behind a numeric line. It is the last
-	/// level, so it has no detail lists.
+	/// Level 4 rows for the activities grid: the documents behind a numeric line, in that line's period. It is the
+	/// last level, so it has no detail lists.
 	/// </summary>
 	[SupportedOSPlatform("windows")]
 	public class SALevel4 : DataView
 	{
 		SAInputDetails inputData = null;
 		string glCode = "";
+		string period = "";
 
-		public GridView LevelGridView { get; set; }
-
-		public SALevel4(string glCode, SAInputDetails inputData)
+		/// <summary>
+		/// The period is the NumericType of the level 3 row being expanded.
+		/// </summary>
+		public SALevel4(string glCode, SAInputDetails inputData, string period)
 		{
 			this.glCode = glCode;
 			this.inputData = inputData;
+			this.period = period;
 			this.Table = new DataTable("Level4");
 		}
 
@@ -52,8 +54,19 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 				cmd.Parameters["@nPrintSeg"].Value = printSeg;
 				cmd.Parameters["@sSectionAcctCatg"].Value = sectionAcctCatg;
 				cmd.Parameters["@sGLCode"].Value = glCode;
-				cmd.Parameters["@dBeginDate"].Value = inputData.currRptYrDate;
-				cmd.Parameters["@dEndDate"].Value = inputData.endDate;
+
+				// As in SRELevel3.GetPeriodType, any other period is the current period.
+				string beginDate = inputData.beginDate;
+				string endDate = inputData.endDate;
+				if (period == "Current Year Actual")
+					beginDate = inputData.currRptYrDate;
+				else if (period == "Prior Year Actual")
+				{
+					beginDate = inputData.priorBegYr;
+					endDate = inputData.priorEndYr;
+				}
+				cmd.Parameters["@dBeginDate"].Value = beginDate;
+				cmd.Parameters["@dEndDate"].Value = endDate;
 
 				try
 				{

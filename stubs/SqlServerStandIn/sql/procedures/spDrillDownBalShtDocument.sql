@@ -1,4 +1,5 @@
--- spDrillDownBalShtDocument: level 4 of the balance sheet: the documents behind a balance.
+-- spDrillDownBalShtDocument: level 4 of the balance sheet: the documents behind a balance (a prior year balance stops
+-- the day before the report year begins).
 -- @sSelCodeIBPRB NVARCHAR
 -- @sSelCodeIBPRBGrp NVARCHAR
 -- @sSelectIBPUDF NVARCHAR
@@ -37,5 +38,5 @@ SELECT sDocNum AS [Document Number], dtmDocDate AS [Effective Date], sDescriptio
        dDocID, sRecordType, nPosted, SecAcctCat, sCodeIDf_0, sCodeIDf_1,
        ROW_NUMBER() OVER (ORDER BY dtmDocDate, dDocID) - 1 AS nPosition
 FROM vDLTrans
-WHERE dtmDocDate BETWEEN '1900-01-01' AND CASE WHEN @bPriorYrSelect = 1 THEN @dtmCurRptYrBeg ELSE @dtmTo END /*@sWhere*/ AND (@nIncludeUnposted = 1 OR nPosted = 1)
+WHERE dtmDocDate <= @dtmTo AND (@bPriorYrSelect = 0 OR dtmDocDate < @dtmCurRptYrBeg) /*@sWhere*/ AND (@nIncludeUnposted = 1 OR nPosted = 1)
 GROUP BY dDocID, sCodeIDf_0, sCodeIDf_1 ORDER BY dtmDocDate, dDocID;

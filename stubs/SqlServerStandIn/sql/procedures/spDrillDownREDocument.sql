@@ -1,4 +1,5 @@
--- spDrillDownREDocument: level 4: the documents behind an amount, in its period (year to date for a current year amount).
+-- spDrillDownREDocument: level 4: the documents behind an amount, in its period (year to date for a current year amount,
+-- the years before the report year for a prior year amount).
 -- @sSelectCode NVARCHAR
 -- @sSelectCodeGrp NVARCHAR
 -- @sSelectIBPUDF NVARCHAR
@@ -38,5 +39,6 @@ SELECT sDocNum AS [Document Number], dtmDocDate AS [Effective Date], sDescriptio
        dDocID, sRecordType, nPosted, SecAcctCat, sCodeIDf_0, sCodeIDf_1,
        ROW_NUMBER() OVER (ORDER BY dtmDocDate, dDocID) - 1 AS nPosition
 FROM vDLTrans
-WHERE dtmDocDate BETWEEN CASE WHEN @nCurYrAct = 1 THEN @dtmCurRptYrBeg ELSE @dtmFrom END AND @dtmTo /*@sWhere*/ AND (@nIncludeUnposted = 1 OR nPosted = 1)
+WHERE dtmDocDate BETWEEN CASE WHEN @nCurYrAct = 1 THEN @dtmCurRptYrBeg ELSE @dtmFrom END AND @dtmTo
+  AND (@nPriorYrAct = 0 OR dtmDocDate < @dtmCurRptYrBeg) /*@sWhere*/ AND (@nIncludeUnposted = 1 OR nPosted = 1)
 GROUP BY dDocID, sCodeIDf_0, sCodeIDf_1 ORDER BY dtmDocDate, dDocID;

@@ -1,4 +1,4 @@
--- spDrillDownSADocument: level 4 of the statement of activities: the documents of the report year behind an amount.
+-- spDrillDownSADocument: level 4 of the statement of activities: the documents behind an amount, in its period.
 -- @nAcctBalTypeFB INT
 -- @cPL NVARCHAR
 -- @sWhereData NVARCHAR
@@ -16,5 +16,5 @@ SELECT sDocNum AS [Document Number], dtmDocDate AS [Effective Date], sDescriptio
        dDocID, sRecordType, nPosted, SecAcctCat, sCodeIDf_0, sCodeIDf_1,
        ROW_NUMBER() OVER (ORDER BY dtmDocDate, dDocID) - 1 AS nPosition
 FROM vDLTrans
-WHERE dtmDocDate BETWEEN @dBeginDate AND @dEndDate /*@sWhereData*/ AND (1 = 1 OR nPosted = 1)
+WHERE dtmDocDate BETWEEN @dBeginDate AND @dEndDate /*@sWhereData*/
 GROUP BY dDocID, sCodeIDf_0, sCodeIDf_1 ORDER BY dtmDocDate, dDocID;

@@ -1,4 +1,5 @@
--- spDrillDownTBNormDocument: level 4 of the trial balance: the documents behind a balance.
+-- spDrillDownTBNormDocument: level 4 of the trial balance: the documents behind an ending balance. The @b...Select
+-- flags say which balance columns the report shows; they do not change the documents.
 -- @sReportMenu NVARCHAR
 -- @sSelCodeIBPRB NVARCHAR
 -- @sSelCodeIBPRBGrp NVARCHAR
@@ -26,5 +27,5 @@ SELECT sDocNum AS [Document Number], dtmDocDate AS [Effective Date], sDescriptio
        dDocID, sRecordType, nPosted, SecAcctCat, sCodeIDf_0, sCodeIDf_1, SecAcctCat AS AcctType,
        ROW_NUMBER() OVER (ORDER BY dtmDocDate, dDocID) - 1 AS nPosition
 FROM vDLTrans
-WHERE dtmDocDate BETWEEN '1900-01-01' AND CASE WHEN @bPriorYrSelect = 1 THEN @dtmCurRptYrBeg ELSE @dtmTo END /*@sWhere*/ AND (@nIncludeUnposted = 1 OR nPosted = 1)
+WHERE dtmDocDate <= @dtmTo /*@sWhere*/ AND (@nIncludeUnposted = 1 OR nPosted = 1)
 GROUP BY dDocID, sCodeIDf_0, sCodeIDf_1 ORDER BY dtmDocDate, dDocID;
