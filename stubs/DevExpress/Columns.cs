@@ -24,7 +24,6 @@ namespace DevExpress.XtraGrid
     {
         private readonly List<GridGroupSummaryItem> items = new();
 
-        public int Count => items.Count;
 
         public GridGroupSummaryItem Add(SummaryItemType summaryType, string fieldName, GridColumn showInColumn)
         {
