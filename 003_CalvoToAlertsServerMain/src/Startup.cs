@@ -104,6 +104,13 @@ namespace CalvoTo.Alerts.Server.Main
         /// <param name="env">Web host environment.</param>
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
         {
+            // The exception page turns on in Development or when ForceSwagger is set; it comes first
+            // so that it catches the exceptions of everything after it.
+            if (this.applicationSettings.ServiceSettings.ForceSwagger || env.IsDevelopment())
+            {
+                app.UseDeveloperExceptionPage();
+            }
+
             // UseDefaultFiles only rewrites a folder request to its default file, so it must run
             // before UseStaticFiles.
             app.UseDefaultFiles();
@@ -121,12 +128,11 @@ namespace CalvoTo.Alerts.Server.Main
                 endpoints.MapHub<AlertHub>("/alertHub");
             });
 
-            // Swagger and the exception page turn on in Development or when ForceSwagger is set.
+            // Swagger turns on in Development or when ForceSwagger is set.
             if (this.applicationSettings.ServiceSettings.ForceSwagger || env.IsDevelopment())
             {
                 app.UseSwagger();
                 app.UseSwaggerUI();
-                app.UseDeveloperExceptionPage();
             }
         }
     }

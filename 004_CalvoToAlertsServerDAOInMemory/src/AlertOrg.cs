@@ -19,12 +19,20 @@ namespace CalvoTo.Alerts.Server.DAO.InMemory
         {
             // The first connection creates the user with an empty set, named by its ID. Later
             // calls reuse that entry.
-            var user = Users.GetOrAdd(userID, _ => new() { Name = userID, ConnectionIds = [] });
-
-            // HashSet is not thread safe, so we need to lock it
-            lock (user.ConnectionIds)
+            while (true)
             {
-                user.ConnectionIds.Add(connectionId);
+                var user = Users.GetOrAdd(userID, _ => new() { Name = userID, ConnectionIds = [] });
+
+                // HashSet is not thread safe, so we need to lock it. A remove that emptied the user
+                // before the lock has dropped it from Users: then the entry is taken again.
+                lock (user.ConnectionIds)
+                {
+                    if (Users.TryGetValue(userID, out var stored) && stored == user)
+                    {
+                        user.ConnectionIds.Add(connectionId);
+                        return;
+                    }
+                }
             }
         }
 
@@ -42,7 +50,7 @@ namespace CalvoTo.Alerts.Server.DAO.InMemory
                     // If user has no more connections, remove user
                     if (!user.ConnectionIds.Any())
                     {
-                        Users.TryRemove(userID, out _);
+                        Users.TryRemove(new KeyValuePair<string, AlertUser>(userID, user));
                     }
                 }
             }
@@ -57,7 +65,10 @@ namespace CalvoTo.Alerts.Server.DAO.InMemory
             var ret = new List<string>();
             foreach (var user in Users.Values)
             {
-                ret.AddRange(user.ConnectionIds.ToList());
+                lock (user.ConnectionIds)
+                {
+                    ret.AddRange(user.ConnectionIds);
+                }
             }
     
             return ret;
@@ -70,9 +81,12 @@ namespace CalvoTo.Alerts.Server.DAO.InMemory
         public List<string> GetConnectionIDs(string userId)
         {
             var ret = new List<string>();
-            if (Users.ContainsKey(userId))
+            if (Users.TryGetValue(userId, out var user))
             {
-                ret = Users[userId].ConnectionIds.ToList();
+                lock (user.ConnectionIds)
+                {
+                    ret = user.ConnectionIds.ToList();
+                }
             }
             return ret;
         }

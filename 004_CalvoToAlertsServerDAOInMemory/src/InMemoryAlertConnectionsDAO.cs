@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using CalvoTo.Alerts.Server.DAO.Interfaces;
 using Microsoft.Extensions.Logging;
 
@@ -11,7 +12,7 @@ namespace CalvoTo.Alerts.Server.DAO.InMemory
     {
         private readonly ILogger<InMemoryAlertConnectionsDAO> _logger;
 
-        private Dictionary<string, AlertOrg> Orgs = new();
+        private ConcurrentDictionary<string, AlertOrg> Orgs = new();
 
         public InMemoryAlertConnectionsDAO(ILogger<InMemoryAlertConnectionsDAO> logger)
         {

@@ -6,6 +6,8 @@ namespace CalvoTo.Alerts.Server.Hosting
     public class HostingAlertConnectionsRepository : IAlertConnectionsRepository
     {
         private readonly IAlertConnectionsDAO _alertConnectionDao;
+        private readonly object _pendingLock = new();
+        private System.Threading.Tasks.Task _pending = System.Threading.Tasks.Task.CompletedTask;
 
         public HostingAlertConnectionsRepository(IAlertConnectionsDAO alertConnectionDAO)
         {
@@ -16,11 +18,15 @@ namespace CalvoTo.Alerts.Server.Hosting
         public void AddUser(string orgDB, string userID, string connectionId)
         {
             // Runs on the thread pool without being awaited, so the call returns before the record
-            // is stored and DAO failures never reach the caller.
-            System.Threading.Tasks.Task.Run(() =>
+            // is stored and DAO failures never reach the caller. Each call waits for the one before
+            // it, so a connection's RemoveUser never runs before its AddUser.
+            lock (_pendingLock)
             {
-                _alertConnectionDao.AddUser(orgDB, userID, connectionId);
-            });
+                _pending = _pending.ContinueWith(_ =>
+                {
+                    _alertConnectionDao.AddUser(orgDB, userID, connectionId);
+                });
+            }
         }
 
         public System.Collections.Generic.List<string> GetConnectionIds(string orgDB)
@@ -35,12 +41,14 @@ namespace CalvoTo.Alerts.Server.Hosting
 
         public void RemoveUser(string orgDB, string userID, string connectionId)
         {
-            // Also not awaited, so it may run before a still-pending AddUser for the same
-            // connection.
-            System.Threading.Tasks.Task.Run(() =>
+            // Also not awaited, and queued behind a still-pending AddUser for the same connection.
+            lock (_pendingLock)
             {
-                _alertConnectionDao.RemoveUser(orgDB, userID, connectionId);
-            });
+                _pending = _pending.ContinueWith(_ =>
+                {
+                    _alertConnectionDao.RemoveUser(orgDB, userID, connectionId);
+                });
+            }
         }
     }
 }

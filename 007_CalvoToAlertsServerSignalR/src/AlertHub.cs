@@ -24,7 +24,7 @@ namespace CalvoTo.Alerts.Server.SignalR
             _logger = logger;
         }
 
-        public override Task OnConnectedAsync()
+        public override async Task OnConnectedAsync()
         {
             var UserID = GetUserID();
             var OrgDB = GetOrgDB();
@@ -33,10 +33,10 @@ namespace CalvoTo.Alerts.Server.SignalR
             {
                 _logger.LogInformation("Connecting - User : {UserID} OrgDB - {OrgDB}", UserID, OrgDB);
                 _alertConnectionsRepository.AddUser(OrgDB, UserID, Context.ConnectionId);
-                JoinGroup(OrgDB, Context.ConnectionId);
+                await JoinGroup(OrgDB, Context.ConnectionId);
             }
 
-            return base.OnConnectedAsync();
+            await base.OnConnectedAsync();
         }
 
         public override Task OnDisconnectedAsync(Exception exception)
@@ -72,12 +72,12 @@ namespace CalvoTo.Alerts.Server.SignalR
             return (string)Context.GetHttpContext().Request.Headers[HEADER_SYSNAME];
         }
 
-        private async void JoinGroup(string groupName, string connectionId)
+        private async Task JoinGroup(string groupName, string connectionId)
         {
             await Groups.AddToGroupAsync(connectionId, groupName);
         }
 
-        private async void LeaveGroup(string groupName, string connectionId)
+        private async Task LeaveGroup(string groupName, string connectionId)
         {
             await Groups.RemoveFromGroupAsync(connectionId, groupName);
         }

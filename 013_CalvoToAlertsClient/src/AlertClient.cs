@@ -34,7 +34,8 @@ namespace CalvoTo.Alerts.Client
 
             try
             {
-                var url = new Uri(new Uri(address), alertUrlSegment);
+                // The hub sits below the address's last segment, so the base must end with a slash.
+                var url = new Uri(new Uri(address.EndsWith("/") ? address : address + "/"), alertUrlSegment);
                 hubConnection = new HubConnectionBuilder()
                     .WithUrl(url, options =>
                     {
@@ -94,8 +95,8 @@ namespace CalvoTo.Alerts.Client
                 throw new Exception("Connect method needs to be called before this method is called.");
             }
 
-            // The task is not awaited, so this returns before the hub handles the call.
-            hubConnection.InvokeAsync("Alert", alertID, importance, message);
+            // Waits for the hub to handle the call, so a failed send reaches the caller.
+            hubConnection.InvokeAsync("Alert", alertID, importance, message).Wait();
         }
 
         private void ReceiveAlert(string importance, string message)

@@ -29,10 +29,9 @@ namespace CalvoTo.Alerts.Server.Controllers
             catch (Exception ex)
             {
                 string message = "Post : Alert Processor code failed : " + ex.ToString();
-                logger.LogError(message);                
+                logger.LogError(message);
+                throw;
             }
-
-            return null;
         }
     }
 }

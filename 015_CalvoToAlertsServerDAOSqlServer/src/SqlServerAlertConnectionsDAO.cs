@@ -20,7 +20,7 @@ namespace CalvoTo.Alerts.Server.DAO.SqlServer
 
         /// <summary>
         /// If the SqlConnection constructor throws, for example on a malformed connection string,
-        /// this logs it and returns null.
+        /// this logs it and rethrows it to the caller.
         /// </summary>
         private SqlConnection GetConnection()
         {
@@ -30,9 +30,9 @@ namespace CalvoTo.Alerts.Server.DAO.SqlServer
             }
             catch (Exception ex)
             {
-                _logger.LogInformation(ex, "Error in creating connection");
+                _logger.LogError(ex, "Error in creating connection");
+                throw;
             }
-            return null;
         }
 
         public void AddUser(string orgDB, string userID, string connectionId)

@@ -122,17 +122,25 @@ namespace CalvoTo.Alerts.Server.Processor
 
                 if (emailList.Length > 0)
                 {
-                    // Only "1" turns SSL on; any other value sends without it.
+                    // Only "1" turns SSL on; any other value sends without it. No port gives 0, the
+                    // SMTP default; a port that is not a number fails this e-mail only.
                     var smtpSSL = smtpReqSSL == "1";
-                    SendEmail(fromEmail, emailList, subject, message, smtpServerName,
-                              Convert.ToInt32(smtpPortNum), smtpUserName, smtpPassword, smtpSSL);
+                    if (int.TryParse(smtpPortNum, out var smtpPort) || smtpPortNum == null)
+                    {
+                        SendEmail(fromEmail, emailList, subject, message, smtpServerName,
+                                  smtpPort, smtpUserName, smtpPassword, smtpSSL);
+                    }
+                    else
+                    {
+                        _logger.LogError("SendEmail : Email message failed : SMTP port {SmtpPortNum} is not a number", smtpPortNum);
+                    }
                 }
             }
 
             if (desktopNotice == "1")
             {
-                // Any error while looking up connections or starting the send is logged here and
-                // ends Process without rethrowing it.
+                // Any error while looking up connections or sending is logged here and ends Process
+                // without rethrowing it.
                 try
                 {
                     if (_hubContext != null)
@@ -164,7 +172,7 @@ namespace CalvoTo.Alerts.Server.Processor
                             // The client must register a handler named ReceiveAlert that takes the
                             // importance first and the message second; renaming either side stops
                             // delivery without an error here.
-                            _hubContext.Clients.Clients(connIDs).SendAsync("ReceiveAlert", importance, message);
+                            _hubContext.Clients.Clients(connIDs).SendAsync("ReceiveAlert", importance, message).GetAwaiter().GetResult();
                         }
                     }
                 }

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Net;
 using System.Net.Http.Json;
 using CalvoTo.Alerts.Client;
 
@@ -12,6 +13,25 @@ namespace CalvoTo.Alerts.Tests
             var client = new AlertClient();
             client.Connect($"http://127.0.0.1:{RunningServer.FreePort()}/", "u", "s", "o");
             Assert.False(client.IsConnected);
+        }
+
+        [Fact]
+        public void TheHubIsAskedForBelowTheAddressPath()
+        {
+            var port = RunningServer.FreePort();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var asked = listener.GetContextAsync().ContinueWith(t =>
+            {
+                t.Result.Response.StatusCode = 404;
+                t.Result.Response.Close();
+                return t.Result.Request.Url.AbsolutePath;
+            });
+
+            new AlertClient().Connect($"http://127.0.0.1:{port}/alerts", "u", "s", "o");
+
+            Assert.Equal("/alerts/alertHub/negotiate", asked.Result);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Net.Http.Json;
 using CalvoTo.Alerts.Client;
 using CalvoTo.Alerts.Server.DAO.SqlServer;
 using CalvoTo.Alerts.Server.Settings;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -71,6 +72,20 @@ namespace CalvoTo.Alerts.Tests
         }
 
         [Fact]
+        public async Task AConnectionWithoutOrganisationIsClosedAndTheServerGoesOn()
+        {
+            await using var server = await RunningServer.StartAsync(hostMode: true, connectionString: ConnectionString(RunningServer.FreePort()));
+            var connection = new HubConnectionBuilder().WithUrl(server.Url + "alertHub", o => o.Headers.Add("X-SelrofenFA-UserID", "alice")).Build();
+            var closed = new TaskCompletionSource<Exception>();
+            connection.Closed += e => { closed.TrySetResult(e); return Task.CompletedTask; };
+
+            await connection.StartAsync();
+
+            Assert.NotNull(await closed.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(HttpStatusCode.OK, (await server.Http.GetAsync("api/alerts")).StatusCode);
+        }
+
+        [Fact]
         public async Task WithTheStandInStoppedLookupsFailAndAreLogged()
         {
             var standIn = StartStandIn();
@@ -80,7 +95,7 @@ namespace CalvoTo.Alerts.Tests
 
             var response = await server.Http.GetAsync("api/connections/OrgH");
 
-            Assert.Equal(HttpStatusCode.NoContent, response.StatusCode);
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
             Assert.True(RunningServer.Log.Has("Alert Processor code failed : Microsoft.Data.SqlClient.SqlException"));
             Assert.Equal(HttpStatusCode.OK, (await server.Http.GetAsync("api/alerts")).StatusCode);
         }

@@ -36,5 +36,35 @@ namespace CalvoTo.Alerts.Tests
             Assert.Equal(new[] { "c3" }, dao.GetConnectionIds("OrgA"));
             dao.RemoveUser("OrgX", "u1", "c1");
         }
+    
+        [Fact]
+        public void ConcurrentConnectionsAreNeitherLostNorBreakTheStore()
+        {
+            var dao = new InMemoryAlertConnectionsDAO(NullLogger<InMemoryAlertConnectionsDAO>.Instance);
+            var lost = 0;
+            Parallel.Invoke(
+                // One session of a user opens and closes over and over, and new organisations come in.
+                () =>
+                {
+                    for (var i = 0; i < 200000; i++)
+                    {
+                        dao.AddUser("OrgA", "u", "x");
+                        dao.RemoveUser("OrgA", "u", "x");
+                        dao.AddUser("Org" + i, "v", "c");
+                    }
+                },
+                // Another session of the same user connects meanwhile and must stay listed.
+                () =>
+                {
+                    for (var i = 0; i < 200000; i++)
+                    {
+                        dao.AddUser("OrgA", "u", "y");
+                        if (!dao.GetConnectionIds("OrgA", "u").Contains("y")) lost++;
+                        dao.RemoveUser("OrgA", "u", "y");
+                        dao.GetConnectionIds("Org" + i);
+                    }
+                });
+            Assert.Equal(0, lost);
+        }
     }
 }

@@ -34,11 +34,11 @@ namespace CalvoTo.Alerts.Server.Main.Builders
               })
               .ConfigureWebHostDefaults(webBuilder =>
               {
-                  // This replaces the content root set by UseWindowsService with the process
-                  // working directory. Static files are served from there.
+                  // A service's working directory is the system folder, so the content root is the
+                  // program's own folder. Static files are served from there.
                   webBuilder
                       .UseUrls(applicationSettings.ServiceSettings.ServiceUrl)
-                      .UseContentRoot(Directory.GetCurrentDirectory())
+                      .UseContentRoot(AppContext.BaseDirectory)
                       .UseStartup(context => new Startup(applicationSettings));
               });
 
