@@ -11,7 +11,7 @@ using System.Diagnostics;
 namespace CalvoTo.Advance.Helpers.Logger
 {
 	/// <summary>
-	/// Wraps a log4net ILog and passes a caller type to log4net so its location info can find the
+	/// Wraps a log4net ILog and passes its own type to log4net so its location info can find the
 	/// frames above the wrapper.
 	/// </summary>
 	public class Log4net : ILogger
@@ -72,8 +72,7 @@ namespace CalvoTo.Advance.Helpers.Logger
 		}
 
 		/// <summary>
-		/// innerType is only set here; the string constructor leaves it null and Log falls back to
-		/// this class's type.
+		/// innerType is only set here; the string constructor leaves it null.
 		/// </summary>
 		public Log4net(Type type)
 		{
@@ -226,12 +225,8 @@ namespace CalvoTo.Advance.Helpers.Logger
 
 		private void Log(Level level, string msg, Exception ex = null)
 		{
-			// log4net uses this type as the stack boundary when it resolves location info.
-			if (this.innerType != null) {
-				_logger.Logger.Log(this.innerType, level, msg, ex);
-				return;
-			}
-
+			// log4net uses this type as the stack boundary when it resolves location info: the
+			// wrapper's own type, so the frame above it is the logging method.
 			_logger.Logger.Log(this.GetType(), level, msg, ex);
 		}
 

@@ -17,8 +17,8 @@ namespace CalvoTo.Advance.Helpers.Logger
         /// </summary>
         private static string TemplateConfigurationPath = "CalvoTo.Advance.Helpers.Logger.Default.log4net.config";
         /// <summary>
-        /// Cached after the first non-null lookup and not reset by SetLoggerConfiguration, so a
-        /// later reconfiguration keeps returning the first file found.
+        /// Cached after the first non-null lookup until SetLoggerConfiguration applies another
+        /// configuration.
         /// </summary>
         private static string currentLogFile = null;
 
@@ -122,6 +122,7 @@ namespace CalvoTo.Advance.Helpers.Logger
                 }
 
                 ConfigureFromFile(configurationFilePath);
+                currentLogFile = null;
             }
         }
 

@@ -91,7 +91,7 @@ namespace Drarivel.Updates.Client.PatchValidation
             // Quoting keeps a temp path that contains spaces as one argument.
             var arguments = new List<string> { "/s", "/v\"/qnb\"", $"/b\"{tempFolder}\"", $"/Clone_wait" };
 
-            var process = Process.Start(new ProcessStartInfo
+            using var process = Process.Start(new ProcessStartInfo
             {
                 CreateNoWindow = true,
                 FileName = executablePath,
@@ -117,8 +117,9 @@ namespace Drarivel.Updates.Client.PatchValidation
             {
                 var resultXml = new StringBuilder();
                 // The extra character is for the terminating null, which the length does not
-                // include.
+                // include and the buffer size passed in does.
                 resultXml.EnsureCapacity(dataLength + 1);
+                dataLength++;
                 if (WinApi.MsiExtractPatchXMLDataA(mspFilePath, 0, resultXml, ref dataLength) ==
                     WinApi.ERROR_SUCCESS)
                 {

@@ -17,9 +17,10 @@ namespace Drarivel.Updates.Ipc.gRPC.Server
     {
       IRemoteNexus remoteNexusImpl = new Mediator.NodesRemoteNexus();
 
-      PipeAccessRule pipeAccessRule = new(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
+      // The trusted users group may call the components; only this process's own account may
+      // create instances of the pipe.
+      PipeAccessRule pipeAccessRule = new(new NTAccount(usersGroup),
                                           PipeAccessRights.ReadWrite |
-                                          PipeAccessRights.CreateNewInstance |
                                           PipeAccessRights.WriteAttributes |
                                           PipeAccessRights.ReadExtendedAttributes |
                                           PipeAccessRights.WriteExtendedAttributes |
@@ -29,6 +30,7 @@ namespace Drarivel.Updates.Ipc.gRPC.Server
       PipeSecurity pipeSecurity = new();
 
       pipeSecurity.AddAccessRule(pipeAccessRule);
+      pipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, AccessControlType.Allow));
 
       NamedPipeServerOptions options = new(){
         CurrentUserOnly = false,

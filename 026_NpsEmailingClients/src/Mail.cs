@@ -32,9 +32,9 @@ namespace NpsEmailingClients
                 m.BodyEncoding = Encoding.UTF8;
                 m.SubjectEncoding = Encoding.UTF8;
                 m.IsBodyHtml = true;
-                // Only CRLF pairs become line breaks, e.g. "a\r\nb" becomes "<Pre>a</br>b</Pre>";
-                // a lone "\n" is left as it is.
-                Body = Regex.Replace(Body, "\r\n", "</br>");
+                // The plain text is HTML-encoded, then only CRLF pairs become line breaks, e.g.
+                // "a\r\nb" becomes "<Pre>a</br>b</Pre>"; a lone "\n" is left as it is.
+                Body = Regex.Replace(WebUtility.HtmlEncode(Body), "\r\n", "</br>");
                 Body = "<Pre>" + Body + "</Pre>";
                 m.Body = Body;
                 // CR, LF and tab are stripped so that no line break can reach an address header.
@@ -95,7 +95,7 @@ namespace NpsEmailingClients
                 // them and no file is deleted.
                 if (Host.Length > 0)
                 {
-                    SmtpClient smtpClient = new SmtpClient(Host, Port)
+                    using SmtpClient smtpClient = new SmtpClient(Host, Port)
                     {
                         EnableSsl = bSSL == 1,
 

@@ -44,7 +44,8 @@ namespace NpsEmailingClients
         /// </summary>
         public int GetAuthorization()
         {
-            var interactiveBrowserCredential = new InteractiveBrowserCredential(AuthTenant, ClientId);
+            // An id that was never set is passed as empty, so that the sign-in fails as KeyMissing.
+            var interactiveBrowserCredential = new InteractiveBrowserCredential(AuthTenant, ClientId ?? string.Empty);
             var tokenRequestContext = new TokenRequestContext(GraphUserScopes);
             try
             {

@@ -1,6 +1,7 @@
 /* Stand-in for the Windows Installer's Msi.dll: only MsiExtractPatchXMLDataA. The stand-in patch
  * (.msp) files hold their patch XML as plain text, which is returned with the two-call protocol:
- * a call without a buffer gives the length, a call with a buffer large enough gives the data. */
+ * a call without a buffer gives the length, a call whose buffer size counts the data and its
+ * terminating null gives the data. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -18,7 +19,7 @@ unsigned int MsiExtractPatchXMLDataA(const char *patchPath, unsigned int reserve
     long length = ftell(file);
     fseek(file, 0, SEEK_SET);
 
-    if (xmlData == NULL || *xmlLength < length) {
+    if (xmlData == NULL || *xmlLength <= length) {
         fclose(file);
         *xmlLength = (int)length;
         return xmlData == NULL ? ERROR_SUCCESS : ERROR_MORE_DATA;

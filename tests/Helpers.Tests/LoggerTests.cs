@@ -13,9 +13,15 @@ namespace Helpers.Tests
             try
             {
                 var kept = Path.Combine(dir, "kept.config");
-                File.WriteAllText(kept, "<log4net><root><level value=\"OFF\" /></root></log4net>");
+                File.WriteAllText(kept, $"<log4net><appender name=\"F\" type=\"log4net.Appender.FileAppender\"><file value=\"{dir}/kept.log\" />"
+                    + "<layout type=\"log4net.Layout.PatternLayout\"><conversionPattern value=\"%method %message%newline\" /></layout></appender>"
+                    + "<root><level value=\"ALL\" /><appender-ref ref=\"F\" /></root></log4net>");
                 LoggerFactory.SetLoggerConfiguration("Unit", "KeptComp", "kept.config");
-                Assert.StartsWith("<log4net><root><level value=\"OFF\"", File.ReadAllText(kept));
+                Assert.StartsWith("<log4net><appender name=\"F\"", File.ReadAllText(kept));
+                LoggerFactory.GetInstance<LoggerTests>().Info("located");
+                Assert.Equal(Path.Combine(dir, "kept.log"), LoggerFactory.GetLogFileName());
+                LoggerFactory.ReleaseResources();
+                Assert.Equal(nameof(TheTemplateConfiguresARollingFileWithLevelsProcessAndTraceId) + " located", File.ReadAllText(Path.Combine(dir, "kept.log")).Trim());
 
                 LoggerFactory.SetLoggerConfiguration(new LoggerConfiguration { PlaceholderFileName = "Unit", PlaceholderComponentName = "Comp" });
                 Assert.Contains("RollingFileAppender", File.ReadAllText(Path.Combine(dir, "log4net.config")));

@@ -60,6 +60,7 @@ namespace Helpers.Tests
             var client = new Office365Client();
             client.SetClientId("00000000-0000-0000-0000-000000000000");
             Assert.Equal((int)AuthItoken.Status.AuthorizationFailed, client.GetAuthorization());
+            Assert.Equal((int)AuthItoken.Status.KeyMissing, new Office365Client().GetAuthorization());
 
             Assert.Equal((int)EmailingStatusCodes.SendMailNotPossible,
                 Office365Client.SendMail("no-token", "body", "subject", "to@example.com", null, null, null, null));
