@@ -106,6 +106,14 @@ namespace DRARIVEL.Acctg.Tests
         }
 
         [Fact]
+        public void ASegmentListWithAnEmptyPieceStillDrillsDown()
+        {
+            var (levels, driver) = Drill(ManagedDrillDownType.BalSheet, "BalSheet.xml", element: "TempTblCode", value: "Code_1,");
+            Assert.Empty(driver.Messages);
+            Assert.Equal(new[] { "Level1:4", "Level2:1", "Level3:2", "Level4:6", "Level5:2" }, levels);
+        }
+
+        [Fact]
         public void TheActivitiesDrillDownToTheDocuments()
         {
             var (levels, driver) = Drill(ManagedDrillDownType.Activities, "SA.xml");
@@ -198,6 +206,14 @@ namespace DRARIVEL.Acctg.Tests
             Assert.Equal(new[] { "Fund", "Title", "CurPrdAct", "CurYrAct" }, shown.Columns.Where(c => c.VisibleIndex >= 0).OrderBy(c => c.VisibleIndex).Select(c => c.FieldName));
             Assert.Equal(0, shown.Columns["Fund"].GroupIndex);
             Assert.Equal(1, shown.Columns["Title"].GroupIndex);
+        }
+
+        [Fact]
+        public void TheTrialBalanceShowsWholeNumbersWhenRounding()
+        {
+            GridView shown = null;
+            Drill(ManagedDrillDownType.TBNormal, "TBNorm.xml", (w, grid) => shown = (GridView)grid.MainView, "RoundVal", "1");
+            Assert.Equal("N0", shown.Columns["CurEndBal"].DisplayFormat.FormatString);
         }
     }
 

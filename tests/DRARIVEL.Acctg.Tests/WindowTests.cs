@@ -22,12 +22,14 @@ namespace DRARIVEL.Acctg.Tests
         [InlineData(ManagedDrillDownType.AllocTBNormal, "AllocTBNorm.xml", typeof(frmTBNorm), "Trial Balance (Allocation)")]
         public void EachTypeOpensItsWindowAndReportsAMissingDatabaseItself(ManagedDrillDownType type, string file, Type window, string reportTitle)
         {
-            ToolStrip toolbar = null;
-            GridControl grid = null;
+            int buttons = 0;
+            bool colorShown = true, viewShown = false;
             using (var driver = new WindowDriver(w =>
             {
-                toolbar = WindowDriver.Field<ToolStrip>(w, "tbMain");
-                grid = WindowDriver.Field<GridControl>(w, "gridControl1");
+                var toolbar = WindowDriver.Field<ToolStrip>(w, "tbMain");
+                buttons = toolbar.Items.Count;
+                colorShown = toolbar.Items[4].Visible;
+                viewShown = WindowDriver.Field<GridControl>(w, "gridControl1").MainView != null;
                 w.Close();
             }))
             {
@@ -35,9 +37,9 @@ namespace DRARIVEL.Acctg.Tests
 
                 Assert.IsType(window, driver.Window);
                 Assert.EndsWith(" : " + reportTitle, driver.WindowText);
-                Assert.Equal(5, toolbar.Items.Count);
-                Assert.False(toolbar.Items[4].Visible);
-                Assert.NotNull(grid.MainView);
+                Assert.Equal(5, buttons);
+                Assert.False(colorShown);
+                Assert.True(viewShown);
                 Assert.Contains(driver.Messages, m => m.Contains("SQL Server"));
             }
         }

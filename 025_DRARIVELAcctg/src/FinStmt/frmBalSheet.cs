@@ -346,7 +346,8 @@ namespace DRARIVEL.Acctg.FinStmt
             }
             catch (System.OutOfMemoryException ex)
             {
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                Trace.Listeners.Remove("DrillDownConsole");
+                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 Trace.WriteLine(ex.Message);
@@ -439,8 +440,8 @@ namespace DRARIVEL.Acctg.FinStmt
         /// <summary>
         /// Returns false without reading anything when the path is empty. A missing element makes
         /// SelectSingleNode return null and the InnerText access throw. That failure, and any other
-        /// non-XML failure, is traced and rethrown out of the constructor. An XmlException is only
-        /// traced, and the method still returns true with the fields read so far.
+        /// non-XML failure, is traced and rethrown out of the constructor. An XmlException is traced,
+        /// and the method returns false, so no grid is loaded.
         /// </summary>
         private bool ReadInputFile(string infoFile)
         {
@@ -565,6 +566,7 @@ namespace DRARIVEL.Acctg.FinStmt
                 catch (XmlException ex1)
                 {
                     Trace.WriteLine(ex1.Message);
+                    return false;
                 }
                 catch (Exception ex)
                 {
@@ -857,10 +859,11 @@ namespace DRARIVEL.Acctg.FinStmt
                         for (int i = 0; i < columns.Length; i++)
                         {
                             string columnName = columns[i].Trim();
-                            // The lookup result is used without a null check, so every non-empty
-                            // name in these lists must be a column of the Level2 view.
                             if (columnName.Length > 0)
-                                view.Columns.ColumnByFieldName(columnName).VisibleIndex = -1;
+                            {
+                                gCol = view.Columns.ColumnByFieldName(columnName);
+                                if (gCol != null) gCol.VisibleIndex = -1;
+                            }
                         }
 
                         //Hide code_0
@@ -879,10 +882,10 @@ namespace DRARIVEL.Acctg.FinStmt
                             for (int i = 0; i < tempArray.Length; i++)
                             {
                                 string segTempCode = tempArray[i].Trim();
-                                string hiddenCodesGrpCode = string.Format("Code_{0}", segTempCode[segTempCode.Length - 1]);
 
                                 if (segTempCode.Length > 0)
                                 {
+                                    string hiddenCodesGrpCode = string.Format("Code_{0}", segTempCode[segTempCode.Length - 1]);
                                     gCol = view.Columns.ColumnByFieldName(segTempCode);
                                     if (gCol != null) gCol.VisibleIndex = -1;
 
@@ -916,9 +919,7 @@ namespace DRARIVEL.Acctg.FinStmt
                         for (int i = 0; i < tempArray.Length; i++)
                         {
                             string columnName = tempArray[i].Trim();
-                            // This pass looks up columns in the master gridView1, not in the
-                            // Level2 view being set up.
-                            GridColumn column = gridView1.Columns.ColumnByFieldName(columnName);
+                            GridColumn column = view.Columns.ColumnByFieldName(columnName);
                             if (column != null)
                             {
                                 if (column.ColumnType.Name.Equals("Decimal"))

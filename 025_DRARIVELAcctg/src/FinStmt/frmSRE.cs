@@ -358,7 +358,8 @@ namespace DRARIVEL.Acctg.FinStmt
             }
             catch (OutOfMemoryException ex)
             {
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                Trace.Listeners.Remove("DrillDownConsole");
+                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 Trace.WriteLine(ex.Message);
@@ -596,6 +597,7 @@ namespace DRARIVEL.Acctg.FinStmt
                 catch (XmlException ex)
                 {
                     Trace.WriteLine(ex.Message);
+                    return false;
                 }
                 catch (Exception ex)
                 {
@@ -971,7 +973,7 @@ namespace DRARIVEL.Acctg.FinStmt
                         {
                             string strField = numColSplit[ii].Trim();
 
-                            dCol = gridView1.Columns.ColumnByFieldName(strField);
+                            dCol = gridView.Columns.ColumnByFieldName(strField);
                             if (dCol != null)
                             {
                                 if (dCol.ColumnType.Name.Equals("Decimal"))

@@ -354,7 +354,8 @@ namespace DRARIVEL.Acctg.FinStmt
             }
             catch (OutOfMemoryException ex)
             {
-                Trace.Listeners.Add(new TextWriterTraceListener(System.Console.Out));
+                Trace.Listeners.Remove("DrillDownConsole");
+                Trace.Listeners.Add(new TextWriterTraceListener(System.Console.Out, "DrillDownConsole"));
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 Trace.WriteLine(ex.Message);
@@ -446,8 +447,8 @@ namespace DRARIVEL.Acctg.FinStmt
                 TotalNumericCols();
 
                 // This pass also covers hidden columns. It runs after TotalNumericCols, so the
-                // display format and footer sum set here are the ones that stay on each listed
-                // column.
+                // display format and footer sum set here, whole numbers when rounding, are the
+                // ones that stay on each listed column.
                 string[] ncols = inputData.numericColumns.Split(new char[] { ',' });
                 for (int c = 0; c < ncols.Length; ++c)
                 {
@@ -463,10 +464,10 @@ namespace DRARIVEL.Acctg.FinStmt
                             // Negatives show in parentheses, and positives get a trailing space so
                             // the digits line up. 1234.5 shows as "1,234.50 " and -1234.5 as
                             // "(1,234.50)".
-                            col.DisplayFormat.FormatString = "#,##0.00 ;(#,##0.00)";
+                            col.DisplayFormat.FormatString = inputData.roundVal ? "N0" : "#,##0.00 ;(#,##0.00)";
 
                             col.SummaryItem.SummaryType = DevExpress.Data.SummaryItemType.Sum;
-                            col.SummaryItem.DisplayFormat = "{0:c2}";
+                            col.SummaryItem.DisplayFormat = inputData.roundVal ? "{0:c0}" : "{0:c2}";
                         }
                     }
                 }
@@ -584,6 +585,7 @@ namespace DRARIVEL.Acctg.FinStmt
                 catch (XmlException xEx)
                 {
                     Trace.WriteLine(xEx.Message);
+                    return false;
                 }
                 catch (Exception ex)
                 {
@@ -636,6 +638,8 @@ namespace DRARIVEL.Acctg.FinStmt
             StringBuilder cols = new StringBuilder(inputData.ibpCodesGrp);// ,Code_0'Code_0=sCode0
             if (inputData.detailCodesGrp.Length > 0)
             {
+                if (cols.Length > 0)
+                    cols.Append(",");
                 cols.Append(inputData.detailCodesGrp);
             }
             string[] colsData = cols.ToString().Trim().Split(new char[] { ',' });
@@ -895,7 +899,11 @@ namespace DRARIVEL.Acctg.FinStmt
                         {
                             string data = colsData[i].Trim();
                             if (data.Length > 0)
-                                view.Columns.ColumnByFieldName(data).VisibleIndex = -1;
+                            {
+                                col = view.Columns.ColumnByFieldName(data);
+                                if (col != null)
+                                    col.VisibleIndex = -1;
+                            }
                         }
 
                         col = view.Columns.ColumnByFieldName("Code_0");   // hidden col from db

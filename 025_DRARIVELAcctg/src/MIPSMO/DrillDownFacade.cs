@@ -18,13 +18,13 @@ namespace DRARIVEL.Acctg.MIPSMO
 
             if (ddType == ManagedDrillDownType.RevenueAndExpenditures)
             {
-                frmSRE sre = new frmSRE(sPath);
+                using frmSRE sre = new frmSRE(sPath);
                 UnmanagedOwnerWindow sre_Uwnd = new UnmanagedOwnerWindow(hWndPar);
                 sre.ShowDialog(sre_Uwnd);
             }
             else if (ddType == ManagedDrillDownType.BalSheet)
             {
-                frmBalSheet frmBalSht = new frmBalSheet(sPath);
+                using frmBalSheet frmBalSht = new frmBalSheet(sPath);
                 UnmanagedOwnerWindow balShtUwnd = new UnmanagedOwnerWindow(hWndPar);
                 frmBalSht.ShowDialog(balShtUwnd);
             }
@@ -32,7 +32,7 @@ namespace DRARIVEL.Acctg.MIPSMO
             {
                 try
                 {
-                    frmSA sa = new frmSA(sPath);
+                    using frmSA sa = new frmSA(sPath);
                     UnmanagedOwnerWindow saUWnd = new UnmanagedOwnerWindow(hWndPar);
                     sa.ShowDialog(saUWnd);
                 }
@@ -43,7 +43,7 @@ namespace DRARIVEL.Acctg.MIPSMO
             }
             else if (ddType == ManagedDrillDownType.TBNormal || ddType == ManagedDrillDownType.AllocTBNormal)
             {
-                frmTBNorm TBNorm = new frmTBNorm(sPath);
+                using frmTBNorm TBNorm = new frmTBNorm(sPath);
                 UnmanagedOwnerWindow tbNormUWnd = new UnmanagedOwnerWindow(hWndPar);
                 TBNorm.ShowDialog(tbNormUWnd);
             }

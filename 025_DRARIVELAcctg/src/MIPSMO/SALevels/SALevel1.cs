@@ -72,7 +72,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
         public DataView LoadData()
         {
             string sConn = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-            SqlConnection conn = new SqlConnection(sConn);
+            using SqlConnection conn = new SqlConnection(sConn);
             conn.Open();
             if (conn.State == ConnectionState.Open)  //0881-001
             {
@@ -111,7 +111,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
                 }
                 catch (SqlException SQLEx)
                 {
-                    Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(SQLEx.Message);
@@ -121,7 +122,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
                 }
                 catch (Exception e)
                 {
-                    Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(e.Message);
@@ -141,7 +143,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
                         {
                             foreach (DataColumn c in Table.Columns)
                             {
-                                if (c.DataType == typeof(decimal))
+                                if (c.DataType == typeof(decimal) && row[c] != DBNull.Value)
                                 {
                                     row[c] = Math.Round(Convert.ToDecimal(row[c]), 0);
                                 }
@@ -164,7 +166,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
             }
             else
             {
-                Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                Trace.Listeners.Remove("DrillDownConsole");
+                Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 MessageBox.Show("Unable to open the connection");

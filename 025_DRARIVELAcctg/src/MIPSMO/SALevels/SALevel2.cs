@@ -61,7 +61,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 
 			string GETCON = Utils.GetConnectionString(this.inputData.ServerName, this.inputData.DatabaseName, this.inputData.IsClusterModeDatabase);
 
-            SqlConnection conn = new SqlConnection(GETCON);
+            using SqlConnection conn = new SqlConnection(GETCON);
 
 			conn.Open();
 
@@ -134,7 +134,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 				}
 				catch (SqlException e)
 				{
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+					Trace.Listeners.Remove("DrillDownConsole");
+					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					MessageBox.Show(e.Message);

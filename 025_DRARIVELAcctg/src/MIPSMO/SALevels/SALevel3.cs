@@ -59,8 +59,9 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 
 			// Connect to DB and start filling the gridview
 			string connStr = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-			SqlConnection conn = new SqlConnection(connStr);
+			using SqlConnection conn = new SqlConnection(connStr);
 			level3PrintSeg = level1PrintSeg;
+			level3PrintDetail = level1PrintDetail;
 			conn.Open();
 
 			if (conn.State == ConnectionState.Open)
@@ -123,7 +124,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 				}
 				catch(SqlException ex)
 				{
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+					Trace.Listeners.Remove("DrillDownConsole");
+					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					MessageBox.Show(ex.Message);

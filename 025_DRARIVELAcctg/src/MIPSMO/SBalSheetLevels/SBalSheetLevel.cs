@@ -161,7 +161,7 @@ using System;
         public DataView LoadData()
         {
             string connStr = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-            SqlConnection conn = new SqlConnection(connStr);
+            using SqlConnection conn = new SqlConnection(connStr);
             conn.Open();
             if (conn.State == ConnectionState.Open)
             {
@@ -203,8 +203,9 @@ using System;
                 }
                 catch (SqlException sqle)
                 {
+                    Trace.Listeners.Remove("DrillDownConsole");
                     Trace.Listeners.Add(new
-                       System.Diagnostics.TextWriterTraceListener(System.Console.Out));
+                       System.Diagnostics.TextWriterTraceListener(System.Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     System.Windows.Forms.MessageBox.Show(sqle.Message);
@@ -215,8 +216,9 @@ using System;
                 }
                 catch (Exception ex)
                  {
+                    Trace.Listeners.Remove("DrillDownConsole");
                     Trace.Listeners.Add(new
-                       System.Diagnostics.TextWriterTraceListener(System.Console.Out));
+                       System.Diagnostics.TextWriterTraceListener(System.Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     System.Windows.Forms.MessageBox.Show(ex.Message);
@@ -236,7 +238,7 @@ using System;
                         {
                             foreach (DataColumn dc in Table.Columns)
                             {
-                                if (dc.DataType == typeof(decimal))
+                                if (dc.DataType == typeof(decimal) && dr[dc] != DBNull.Value)
                                 {
                                     dr[dc] = Decimal.Round(Convert.ToDecimal(dr[dc]), 0);
                                 }
@@ -260,8 +262,9 @@ using System;
             }
             else
             {
+                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
                 System.Diagnostics.Trace.Listeners.Add(new
-                System.Diagnostics.TextWriterTraceListener(System.Console.Out));
+                System.Diagnostics.TextWriterTraceListener(System.Console.Out, "DrillDownConsole"));
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 System.Windows.Forms.MessageBox.Show("Unable to open the connection");
@@ -477,7 +480,7 @@ using System;
                                     // the last two characters, then adding "_udf". For example,
                                     // "_Fund_2" becomes "sFunds2", then "sFund", so the filter is
                                     // on tblAcctCode_2_UDF.sFund_udf.
-                                    udfWhere.AppendFormat(" AND ISNULL(tblAcctCode_{0}_UDF.{1}_udf, '') = '{2}' ", colName[colName.Length - 1], colName.Replace("_", "s").Remove(colName.Length - 2), EscapeLiteral(row[colName].ToString().Trim()));
+                                    udfWhere.AppendFormat(" AND ISNULL(tblAcctCode_{0}_UDF.{1}_udf, '') = '{2}' ", colName[colName.Length - 1], colName.Replace("_", "s").Remove(colName.Length - 2), EscapeLiteral(row[vColName].ToString().Trim()));
                                     bUDF = true;
                                 }
                             }
@@ -518,7 +521,7 @@ using System;
                                         else if (uColName.StartsWith("Sponsor"))
                                             uColName = "sSponsor";
 
-                                        udfWhere.AppendFormat(" AND ISNULL(tblGAGrantMgmt.{0}, '') = '{1}' ", uColName, EscapeLiteral(row[colName].ToString().Trim()));
+                                        udfWhere.AppendFormat(" AND ISNULL(tblGAGrantMgmt.{0}, '') = '{1}' ", uColName, EscapeLiteral(row[vColName].ToString().Trim()));
                                     }
                                 }
                             }

@@ -92,7 +92,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
             //Connect to Data source
             string strConn = DRARIVEL.Acctg.FinStmt.Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
             // The connection is opened here and closed after the fill.
-            SqlConnection conn = new SqlConnection(strConn);
+            using SqlConnection conn = new SqlConnection(strConn);
             conn.Open();
 
             if (conn.State == ConnectionState.Open)
@@ -404,7 +404,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
                 }
                 catch (SqlException ex)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
 
@@ -416,7 +417,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
                 }
                 catch (Exception ex)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
 
@@ -631,7 +633,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
                         // "sRegions2", which is cut to "sRegion" and gives
                         // "ISNULL(tblAcctCode_2_UDF.sRegion_udf, '') = '<value>'".
                         tmpIBPClassWhere.AppendFormat(" AND ISNULL(tblAcctCode_{0}_UDF.{1}_udf, '') = '{2}' ", ibpCodeName[ibpCodeName.Length - 1], ibpCodeName.Replace("_", "s").Remove(ibpCodeName.Length-2), EscapeLiteral(dr[ibpCodeName].ToString().Trim()));
-                        ibpClassWhere.Append(tmpIBPClassWhere.ToString().Trim());
+                        ibpClassWhere.Append(tmpIBPClassWhere.ToString());
+                        tmpIBPClassWhere.Clear();
                     }
                 }
                 string sectionType = dr["SectionType"].ToString().Trim();

@@ -73,7 +73,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels {
 
 						
 						string connectionString = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-						SqlConnection connection = new SqlConnection(connectionString);
+						using SqlConnection connection = new SqlConnection(connectionString);
 						connection.Open();
 
 						if(connection.State == ConnectionState.Open)
@@ -294,7 +294,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels {
 								}
 								catch (SqlException exception)
 								{
-										Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+										Trace.Listeners.Remove("DrillDownConsole");
+										Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 										Trace.AutoFlush  = true;
 										Trace.Indent ();
 										MessageBox.Show (exception.Message);
@@ -304,7 +305,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels {
 								}
 								catch (Exception exception)
 								{
-										Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+										Trace.Listeners.Remove("DrillDownConsole");
+										Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 										Trace.AutoFlush  = true;
 										Trace.Indent ();
 										MessageBox.Show (exception.Message);
@@ -605,7 +607,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels {
 												, SqlLiteral (dr["Code_0"]));
 								}
 								//check if code_max is already in the where clause
-								bool bHasGLFlagMax = (stbWhere.ToString ()).Contains ("Code_0");	
+								bool bHasGLFlagMax = (stbWhere.ToString ()).Contains ("sCodeIDf_0");	
 								//inputData.pseudoClosingWhereClause already has the where clause
 								//so appended only if not the chart type report
 								if (glCode.Length > 0 && !bHasGLFlagMax)

@@ -91,7 +91,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 			int bPriorYrSelect = (nType == BalSheetLineType.PriorYear ? 1 : 0);
 
 			string sConn = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-			SqlConnection oConn = new SqlConnection(sConn);;
+			using SqlConnection oConn = new SqlConnection(sConn);;
 			oConn.Open();
 
 			if (oConn.State == ConnectionState.Open)
@@ -127,6 +127,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				oCmd.Parameters["@sFormatName"].Value = inputData.formatName;
 				
 
+				// The renamed filter stays local: the shared input keeps the report's own names.
+				string reportWhere = inputData.rptWhere;
 				if (inputData.rptWhere.Length > 0)
 				{
 					bool blnStage = inputData.rptNoGrpWhere.ToString().Contains("Stage");
@@ -144,9 +146,9 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 					if (blnAwardType) newString = newString.Replace("AwardType", "sAwardType");
 					if (blnGrantID) newString = newString.Replace("GrantID", "sGrantID");
 					if (blnSponsor) newString = newString.Replace("Sponsor", "sSponsor");
-					inputData.rptWhere = newString.ToString().Trim();
+					reportWhere = newString.ToString().Trim();
 				}
-				oCmd.Parameters["@sReportWhere"].Value = inputData.rptWhere;
+				oCmd.Parameters["@sReportWhere"].Value = reportWhere;
 				oCmd.Parameters["@dtmAcctBalBeg"].Value = inputData.balBeginDate;
 				oCmd.Parameters["@dtmCurRptYrBeg"].Value = inputData.currRptYrDate;
 
@@ -176,7 +178,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				}
 				catch (SqlException oSqlException)
 				{
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+					Trace.Listeners.Remove("DrillDownConsole");
+					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					System.Windows.Forms.MessageBox.Show(oSqlException.Message);
@@ -186,7 +189,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				}
 				catch (Exception oException)
 				{
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+					Trace.Listeners.Remove("DrillDownConsole");
+					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					System.Windows.Forms.MessageBox.Show(oException.Message);
@@ -230,7 +234,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
                 {
                     _moduleList = new StringCollection();
 					string sConn = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-					SqlConnection oConn = new SqlConnection(sConn);
+					using SqlConnection oConn = new SqlConnection(sConn);
 					oConn.Open();
                     if (oConn.State == ConnectionState.Open)
                     {
@@ -439,9 +443,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 					if (blnAwardType) newString = newString.Replace("AwardType", "sAwardType");
 					if (blnGrantID) newString = newString.Replace("GrantID", "sGrantID");
 					if (blnSponsor) newString = newString.Replace("Sponsor", "sSponsor");
-					inputData.rptWhere = newString.ToString().Trim();
 
-					strIBPWhere.AppendFormat(" {0} ", inputData.rptWhere.ToString().Trim());
+					strIBPWhere.AppendFormat(" {0} ", newString.ToString().Trim());
 
 				}
 				#endregion SQL statement for user defined
@@ -450,7 +453,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				if (strIBPWhere.Length > 0)
 					strIBPWhere.AppendFormat(" AND ");
 				DateTime dtmFromDate = Convert.ToDateTime(row["Effective Date"].ToString().Trim());
-				strIBPWhere.AppendFormat(" dtmPostTo = '{0}' ", dtmFromDate.ToShortDateString());
+				strIBPWhere.AppendFormat(" dtmPostTo = '{0}' ", dtmFromDate.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture));
 				#endregion SQL statement for transaction date
 
 				if (row["SecAcctCat"].ToString().Trim() == "FB" || row["SecAcctCat"].ToString().Trim() == "LF")

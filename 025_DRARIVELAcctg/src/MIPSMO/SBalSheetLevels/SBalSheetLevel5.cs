@@ -34,7 +34,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 		public DataView LoadData(string docID, string recordType, string whereClause, string strALSWhere, string strUDFJoins, string strSectAcctCat, int nPosted)
 		{
 			string sConn = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-			SqlConnection oConn = new SqlConnection(sConn);
+			using SqlConnection oConn = new SqlConnection(sConn);
 			oConn.Open();
 
 			if (oConn.State == ConnectionState.Open)
@@ -68,7 +68,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				}
 				catch (SqlException oSqlException)
 				{
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+					Trace.Listeners.Remove("DrillDownConsole");
+					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					System.Windows.Forms.MessageBox.Show(oSqlException.Message);
@@ -78,7 +79,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				}
 				catch (Exception oException)
 				{
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+					Trace.Listeners.Remove("DrillDownConsole");
+					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					System.Windows.Forms.MessageBox.Show(oException.Message);

@@ -62,7 +62,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
         public DataView LoadData()
         {
             string conString = DRARIVEL.Acctg.FinStmt.Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-            SqlConnection conn = new SqlConnection(conString);
+            using SqlConnection conn = new SqlConnection(conString);
             conn.Open();
             if (conn.State == ConnectionState.Open)
             {
@@ -153,7 +153,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException sqlError)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(sqlError.Message);
@@ -163,7 +164,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (Exception exp)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(exp.Message);
@@ -178,15 +180,14 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 if (Table.Rows.Count > 0)
                 {
                     // decimal.Round to 0 places rounds midpoints to even, so 2.5 becomes 2 and 3.5
-                    // becomes 4. When rounding is requested, decimal cells must be non-null,
-                    // because Convert.ToDecimal throws on DBNull.
+                    // becomes 4. Null decimal cells stay null.
                     if (inputData.roundVal)
                     {
                         foreach (DataRow dr in Table.Rows)
                         {
                             foreach (DataColumn dc in Table.Columns)
                             {
-                                    if (dc.DataType == typeof(decimal))
+                                    if (dc.DataType == typeof(decimal) && dr[dc] != DBNull.Value)
                                     {
                                         dr[dc] = decimal.Round(Convert.ToDecimal(dr[dc]), 0);
                                     }
@@ -208,7 +209,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
             }
             else
             {
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                Trace.Listeners.Remove("DrillDownConsole");
+                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 MessageBox.Show("Unable to open the connection");

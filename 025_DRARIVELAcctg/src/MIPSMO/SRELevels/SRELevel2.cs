@@ -66,7 +66,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
             level2PrintSeg = level1PrintSeg;
             level2PrintDetail = level1PrintDetail;
             String connStr = (DRARIVEL.Acctg.FinStmt.Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase));
-            SqlConnection om_conn = new SqlConnection(connStr);
+            using SqlConnection om_conn = new SqlConnection(connStr);
             // Open connection 
             om_conn.Open();
             // Check whether the connection was made or not. 
@@ -121,7 +121,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException sException)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(sException.Message);
@@ -131,7 +132,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (Exception exception)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(exception.Message);

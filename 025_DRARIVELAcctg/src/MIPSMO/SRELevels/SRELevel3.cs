@@ -76,7 +76,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
         {
             string connectionString = Utils.GetConnectionString(inputData.ServerName,inputData.DatabaseName, inputData.IsClusterModeDatabase);
 
-            SqlConnection conn = new SqlConnection(connectionString);
+            using SqlConnection conn = new SqlConnection(connectionString);
 
             level3PrintSeg	 = level1PrintSeg;  
             level3PrintDetail  = level1PrintDetail;  
@@ -395,7 +395,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException eSql)
                 {
-                    System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                    System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     System.Diagnostics.Trace.AutoFlush = true;
                     System.Diagnostics.Trace.Indent();
                     MessageBox.Show(eSql.Message);
@@ -405,7 +406,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (System.Exception ex)
                 {
-                    System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                    System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     System.Diagnostics.Trace.AutoFlush = true;
                     System.Diagnostics.Trace.Indent();
                     MessageBox.Show(ex.Message);

@@ -165,7 +165,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 nType == LineType.TotalOriginalBudget) ? 0 : -1;
 
             String strConn = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-            SqlConnection sqlConn = new SqlConnection(strConn);
+            using SqlConnection sqlConn = new SqlConnection(strConn);
             sqlConn.Open();
             if (sqlConn.State == ConnectionState.Open)
             {
@@ -237,7 +237,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException exceptionsql)
                 {
-                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(exceptionsql.Message);
@@ -247,7 +248,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (Exception exception)
                 {
-                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(exception.Message);
@@ -294,7 +296,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 {
                     _moduleList = new StringCollection();
                     string strConn = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-                    SqlConnection sqlConn = new SqlConnection(strConn);
+                    using SqlConnection sqlConn = new SqlConnection(strConn);
                     sqlConn.Open();
                     if (sqlConn.State == ConnectionState.Open)
                     {
@@ -517,19 +519,18 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                     if (SponsorResult)
                         rptWhereResult = rptWhereResult.Replace("Sponsor", "sSponsor");
 
-                    // The result is stored back on the shared input object, so every later reader
-                    // of rptWhere gets the renamed text.
-                    inputData.rptWhere = rptWhereResult.ToString().Trim();
+                    // The result stays local, so each expansion starts from the report's own text.
                     // This is appended with no connector, so when sbWhere is not empty, rptWhere
                     // must begin with its own AND.
-                    sbWhere.AppendFormat(" {0} ", inputData.rptWhere.ToString().Trim());
+                    sbWhere.AppendFormat(" {0} ", rptWhereResult.ToString().Trim());
                 }
 
                 if (sbWhere.Length > 0) sbWhere.AppendFormat(" AND ");
                 // "Effective Date" must parse as a date; an empty or DBNull value throws
-                // FormatException. Both the parse and the short-date text use the current culture.
+                // FormatException. The parse uses the current culture; the date goes to the server
+                // as yyyyMMdd, which it reads the same whatever its date format.
                 DateTime final = Convert.ToDateTime(row["Effective Date"].ToString().Trim());
-                sbWhere.AppendFormat(" dtmPostTo = '{0}' ", final.ToShortDateString());
+                sbWhere.AppendFormat(" dtmPostTo = '{0}' ", final.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture));
 
                 if (row["SecAcctCat"].ToString().Trim() == "FB" || row["SecAcctCat"].ToString().Trim() == "LF")
                 {

@@ -38,7 +38,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
         public DataView LoadData(string docID, string recordType, string fromDate, string toDate, string whereClause, string strALSWhere, string strUDFJoins, string strSectAcctCat, int nPosted)
         {
             String strConn = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-            SqlConnection sqlConn = new SqlConnection(strConn);
+            using SqlConnection sqlConn = new SqlConnection(strConn);
             sqlConn.Open();
             if (sqlConn.State == ConnectionState.Open)
             {
@@ -77,7 +77,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException ex)
                 {
-                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(ex.Message);
@@ -87,7 +88,8 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (Exception e)
                 {
-                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(e.Message);

@@ -51,7 +51,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 			string strDsn = Utils.GetConnectionString(
 				inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
 
-			SqlConnection cn = new SqlConnection(strDsn);
+			using SqlConnection cn = new SqlConnection(strDsn);
 			cn.Open();
 			if(cn.State == ConnectionState.Open)
 			{
@@ -188,7 +188,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 				catch (SqlException  err)
 				{
 					// Write to stdout
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+					Trace.Listeners.Remove("DrillDownConsole");
+					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 					// Write and indent and flush every write
 					Trace.AutoFlush = true;
 					Trace.Indent();
@@ -200,7 +201,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 				catch (Exception err)
 				{
 					// Write to stdout
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+					Trace.Listeners.Remove("DrillDownConsole");
+					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 					// Write and indent and flush every write
 					Trace.AutoFlush = true;
 					Trace.Indent();
@@ -265,7 +267,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 			else
 			{
 				// Write to stdout
-				Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+				Trace.Listeners.Remove("DrillDownConsole");
+				Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
 				// Write and indent and flush every write
 				Trace.AutoFlush = true;
 				Trace.Indent();

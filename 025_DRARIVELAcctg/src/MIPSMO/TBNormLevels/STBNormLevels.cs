@@ -108,7 +108,7 @@ public class STBNormLevel4 : DataView, IRelationList
         string connStr = Utils.GetConnectionString(this.inputData.ServerName,
                                                    this.inputData.DatabaseName,
                                                    this.inputData.IsClusterModeDatabase);
-        SqlConnection thisConnection = new SqlConnection(connStr);
+        using SqlConnection thisConnection = new SqlConnection(connStr);
         thisConnection.Open();
         if (thisConnection.State == ConnectionState.Open)
         {
@@ -160,7 +160,8 @@ public class STBNormLevel4 : DataView, IRelationList
             }
             catch (SqlException sqle)
             {
-                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 MessageBox.Show(sqle.Message);
@@ -170,7 +171,8 @@ public class STBNormLevel4 : DataView, IRelationList
             }
             catch (System.Exception e)
             {
-                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 MessageBox.Show(e.Message);
@@ -198,7 +200,8 @@ public class STBNormLevel4 : DataView, IRelationList
         }
         else
         {
-            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+            System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
             System.Diagnostics.Trace.AutoFlush = true;
             System.Diagnostics.Trace.Indent();
             MessageBox.Show("Unable to open the connection");
@@ -237,7 +240,7 @@ public class STBNormLevel4 : DataView, IRelationList
                 string connStr = Utils.GetConnectionString(this.inputData.ServerName,
                                                    this.inputData.DatabaseName,
                                                    this.inputData.IsClusterModeDatabase);
-                SqlConnection thisConnection = new SqlConnection(connStr);
+                using SqlConnection thisConnection = new SqlConnection(connStr);
                 thisConnection.Open();
                 if (thisConnection.State == ConnectionState.Open)
                 {
@@ -416,8 +419,8 @@ public class STBNormLevel4 : DataView, IRelationList
                     }
                 }
             }
-            // Renames report filter columns to their s-prefixed names, then stores the result back
-            // into inputData. Later expansions and later loads therefore get the rewritten text.
+            // Renames report filter columns to their s-prefixed names for this row only; inputData
+            // keeps the report's own text for later expansions and loads.
             if (this.inputData.rptWherePosted.Length > 0)
             {
                 bool haveStage = this.inputData.rptWherePosted.ToString().Contains("Stage");
@@ -441,15 +444,14 @@ public class STBNormLevel4 : DataView, IRelationList
                 if (haveSponsor == true)
                     strWherePosted = strWherePosted.Replace("Sponsor", "sSponsor");
 
-                this.inputData.rptWherePosted = strWherePosted.ToString().Trim();
-                sb.AppendFormat(" {0} ", this.inputData.rptWherePosted.ToString().Trim());
+                sb.AppendFormat(" {0} ", strWherePosted.ToString().Trim());
             }
             if( sb.Length > 0 )
                 sb.AppendFormat(" AND ");
-            // An empty or non-date Effective Date throws here. ToShortDateString follows the
-            // current culture, so the server must read that format.
+            // An empty or non-date Effective Date throws here. The date goes to the server as
+            // yyyyMMdd, which it reads the same whatever its date format.
             DateTime localEffDate = Convert.ToDateTime(drow["Effective Date"].ToString().Trim());
-            sb.AppendFormat(" dtmPostTo = '{0}' ", localEffDate.ToShortDateString());
+            sb.AppendFormat(" dtmPostTo = '{0}' ", localEffDate.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture));
 
             if (bExists == true)
             {
@@ -526,7 +528,7 @@ public class STBNormLevel5 : DataView, IRelationList
         string connStr = Utils.GetConnectionString(this.inputData.ServerName,
                                                    this.inputData.DatabaseName,
                                                    this.inputData.IsClusterModeDatabase);
-        SqlConnection thisConnection = new SqlConnection(connStr);
+        using SqlConnection thisConnection = new SqlConnection(connStr);
         thisConnection.Open();
         if (thisConnection.State == ConnectionState.Open)
         {
@@ -551,7 +553,8 @@ public class STBNormLevel5 : DataView, IRelationList
             }
             catch (SqlException sqle)
             {
-                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 MessageBox.Show(sqle.Message);
@@ -561,7 +564,8 @@ public class STBNormLevel5 : DataView, IRelationList
             }
             catch (System.Exception e)
             {
-                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 MessageBox.Show(e.Message);

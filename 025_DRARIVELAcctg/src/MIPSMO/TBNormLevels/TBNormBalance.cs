@@ -104,7 +104,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
         {
 
             string strConnectionString = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-            var connection = new Microsoft.Data.SqlClient.SqlConnection(strConnectionString);
+            using var connection = new Microsoft.Data.SqlClient.SqlConnection(strConnectionString);
             connection.Open();
 
             if (connection.State == ConnectionState.Open)
@@ -137,7 +137,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                 }
                 catch (SqlException se)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out)); //Add a listener to write our messages to the console		
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
                     Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                     Trace.Indent();//Note that we can indent our results to help readability
                     MessageBox.Show(se.Message);
@@ -148,7 +149,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                 }
                 catch (Exception e)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out)); //Add a listener to write our messages to the console		
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
                     Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                     Trace.Indent();//Note that we can indent our results to help readability
                     MessageBox.Show(e.Message);
@@ -167,7 +169,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                         {
                             foreach (DataColumn dc in Table.Columns)
                             {
-                                if ((dc.DataType == typeof(decimal)))
+                                if (dc.DataType == typeof(decimal) && dr[dc] != DBNull.Value)
                                 {
                                     dr[dc] = Decimal.Round(Convert.ToDecimal(dr[dc]), 0);
                                 }
@@ -188,7 +190,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
             }
             else
             {
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out)); //Add a listener to write our messages to the console		
+                Trace.Listeners.Remove("DrillDownConsole");
+                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
                 Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                 Trace.Indent();//Note that we can indent our results to help readability
                 MessageBox.Show("Unable to open the connection");
@@ -362,7 +365,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
             this.parentEncType = encType;
 
             string strConnectionString = Utils.GetConnectionString(inputData.ServerName, inputData.DatabaseName, inputData.IsClusterModeDatabase);
-            var connection = new Microsoft.Data.SqlClient.SqlConnection(strConnectionString);
+            using var connection = new Microsoft.Data.SqlClient.SqlConnection(strConnectionString);
             connection.Open();
 
             if (connection.State == ConnectionState.Open)
@@ -485,7 +488,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                 }
                 catch (SqlException se)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out)); //Add a listener to write our messages to the console		
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
                     Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                     Trace.Indent();//Note that we can indent our results to help readability
                     MessageBox.Show(se.Message);
@@ -495,7 +499,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                 }
                 catch (Exception e)
                 {
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out)); //Add a listener to write our messages to the console		
+                    Trace.Listeners.Remove("DrillDownConsole");
+                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
                     Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                     Trace.Indent();//Note that we can indent our results to help readability
                     MessageBox.Show(e.Message);
@@ -520,7 +525,8 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
             }
             else
             {
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out)); //Add a listener to write our messages to the console	
+                Trace.Listeners.Remove("DrillDownConsole");
+                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console	
                 Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                 Trace.Indent();//Note that we can indent our results to help readability
                 MessageBox.Show("Unable to open the connection");
