@@ -104,9 +104,10 @@ namespace CalvoTo.Alerts.Server.Main
         /// <param name="env">Web host environment.</param>
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
         {
-            // The exception page turns on in Development or when ForceSwagger is set; it comes first
-            // so that it catches the exceptions of everything after it.
-            if (this.applicationSettings.ServiceSettings.ForceSwagger || env.IsDevelopment())
+            // Swagger and the exception page turn on in Development or when ForceSwagger is set. The
+            // exception page comes first so that it catches the exceptions of everything after it.
+            bool developerTools = this.applicationSettings.ServiceSettings.ForceSwagger || env.IsDevelopment();
+            if (developerTools)
             {
                 app.UseDeveloperExceptionPage();
             }
@@ -128,8 +129,7 @@ namespace CalvoTo.Alerts.Server.Main
                 endpoints.MapHub<AlertHub>("/alertHub");
             });
 
-            // Swagger turns on in Development or when ForceSwagger is set.
-            if (this.applicationSettings.ServiceSettings.ForceSwagger || env.IsDevelopment())
+            if (developerTools)
             {
                 app.UseSwagger();
                 app.UseSwaggerUI();

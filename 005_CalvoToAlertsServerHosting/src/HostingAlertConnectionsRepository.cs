@@ -17,16 +17,7 @@ namespace CalvoTo.Alerts.Server.Hosting
 
         public void AddUser(string orgDB, string userID, string connectionId)
         {
-            // Runs on the thread pool without being awaited, so the call returns before the record
-            // is stored and DAO failures never reach the caller. Each call waits for the one before
-            // it, so a connection's RemoveUser never runs before its AddUser.
-            lock (_pendingLock)
-            {
-                _pending = _pending.ContinueWith(_ =>
-                {
-                    _alertConnectionDao.AddUser(orgDB, userID, connectionId);
-                });
-            }
+            Enqueue(() => _alertConnectionDao.AddUser(orgDB, userID, connectionId));
         }
 
         public System.Collections.Generic.List<string> GetConnectionIds(string orgDB)
@@ -41,13 +32,19 @@ namespace CalvoTo.Alerts.Server.Hosting
 
         public void RemoveUser(string orgDB, string userID, string connectionId)
         {
-            // Also not awaited, and queued behind a still-pending AddUser for the same connection.
+            Enqueue(() => _alertConnectionDao.RemoveUser(orgDB, userID, connectionId));
+        }
+
+        /// <summary>
+        /// Runs the DAO call on the thread pool without being awaited, so the caller returns before
+        /// the record changes and DAO failures never reach it. Each call waits for the one before
+        /// it, so a connection's RemoveUser never runs before its AddUser.
+        /// </summary>
+        private void Enqueue(System.Action daoCall)
+        {
             lock (_pendingLock)
             {
-                _pending = _pending.ContinueWith(_ =>
-                {
-                    _alertConnectionDao.RemoveUser(orgDB, userID, connectionId);
-                });
+                _pending = _pending.ContinueWith(_ => daoCall());
             }
         }
     }

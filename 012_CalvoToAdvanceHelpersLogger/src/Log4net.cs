@@ -18,8 +18,6 @@ namespace CalvoTo.Advance.Helpers.Logger
 	{
 		private log4net.ILog _logger = null;
 
-		private readonly Type innerType;
-
 		/// <summary>
 		/// Get or Set the TraceID, in case of the exception is triggered will get an empty string
 		/// </summary>
@@ -71,17 +69,9 @@ namespace CalvoTo.Advance.Helpers.Logger
 			_logger = LogManager.GetLogger(className);
 		}
 
-		/// <summary>
-		/// innerType is only set here; the string constructor leaves it null.
-		/// </summary>
 		public Log4net(Type type)
 		{
 			_logger = LogManager.GetLogger(type);
-
-			this.innerType = type;
-
-			var fullTypeName = this.innerType.Name;
-
 		}
 
 		/// <summary>

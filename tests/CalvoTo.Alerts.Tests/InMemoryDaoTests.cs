@@ -36,7 +36,7 @@ namespace CalvoTo.Alerts.Tests
             Assert.Equal(new[] { "c3" }, dao.GetConnectionIds("OrgA"));
             dao.RemoveUser("OrgX", "u1", "c1");
         }
-    
+
         [Fact]
         public void ConcurrentConnectionsAreNeitherLostNorBreakTheStore()
         {

@@ -147,6 +147,16 @@ namespace DRARIVEL.Acctg.FinStmt
             return true;
         }
 
+        /// <summary>
+        /// Sends trace output to the console through one named listener, replaced on each call, so
+        /// that repeated errors do not add listeners and duplicate the output.
+        /// </summary>
+        public static void TraceToConsole()
+        {
+            System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+        }
+
         //----------------------------------------------
         public static string GetConnectionString(string server, string database, bool isClusterModeDatabase)
         {

@@ -346,8 +346,7 @@ namespace DRARIVEL.Acctg.FinStmt
             }
             catch (System.OutOfMemoryException ex)
             {
-                Trace.Listeners.Remove("DrillDownConsole");
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 Trace.WriteLine(ex.Message);

@@ -358,8 +358,7 @@ namespace DRARIVEL.Acctg.FinStmt
             }
             catch (OutOfMemoryException ex)
             {
-                Trace.Listeners.Remove("DrillDownConsole");
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 Trace.WriteLine(ex.Message);

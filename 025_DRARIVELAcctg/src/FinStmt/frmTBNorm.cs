@@ -354,8 +354,7 @@ namespace DRARIVEL.Acctg.FinStmt
             }
             catch (OutOfMemoryException ex)
             {
-                Trace.Listeners.Remove("DrillDownConsole");
-                Trace.Listeners.Add(new TextWriterTraceListener(System.Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 Trace.WriteLine(ex.Message);

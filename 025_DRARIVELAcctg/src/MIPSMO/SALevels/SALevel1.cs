@@ -111,8 +111,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
                 }
                 catch (SqlException SQLEx)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(SQLEx.Message);
@@ -122,8 +121,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
                 }
                 catch (Exception e)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(e.Message);
@@ -166,8 +164,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
             }
             else
             {
-                Trace.Listeners.Remove("DrillDownConsole");
-                Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 MessageBox.Show("Unable to open the connection");

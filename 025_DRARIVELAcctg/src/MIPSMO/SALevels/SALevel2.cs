@@ -134,8 +134,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 				}
 				catch (SqlException e)
 				{
-					Trace.Listeners.Remove("DrillDownConsole");
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+					Utils.TraceToConsole();
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					MessageBox.Show(e.Message);

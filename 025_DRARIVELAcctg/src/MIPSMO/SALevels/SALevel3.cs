@@ -124,8 +124,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SALevels
 				}
 				catch(SqlException ex)
 				{
-					Trace.Listeners.Remove("DrillDownConsole");
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+					Utils.TraceToConsole();
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					MessageBox.Show(ex.Message);

@@ -203,9 +203,7 @@ using System;
                 }
                 catch (SqlException sqle)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new
-                       System.Diagnostics.TextWriterTraceListener(System.Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     System.Windows.Forms.MessageBox.Show(sqle.Message);
@@ -216,9 +214,7 @@ using System;
                 }
                 catch (Exception ex)
                  {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new
-                       System.Diagnostics.TextWriterTraceListener(System.Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     System.Windows.Forms.MessageBox.Show(ex.Message);
@@ -262,9 +258,7 @@ using System;
             }
             else
             {
-                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                System.Diagnostics.Trace.Listeners.Add(new
-                System.Diagnostics.TextWriterTraceListener(System.Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 System.Windows.Forms.MessageBox.Show("Unable to open the connection");

@@ -404,8 +404,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
                 }
                 catch (SqlException ex)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    DRARIVEL.Acctg.FinStmt.Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
 
@@ -417,8 +416,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
                 }
                 catch (Exception ex)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    DRARIVEL.Acctg.FinStmt.Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
 

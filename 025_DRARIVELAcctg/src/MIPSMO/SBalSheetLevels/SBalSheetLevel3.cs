@@ -294,8 +294,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels {
 								}
 								catch (SqlException exception)
 								{
-										Trace.Listeners.Remove("DrillDownConsole");
-										Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+										Utils.TraceToConsole();
 										Trace.AutoFlush  = true;
 										Trace.Indent ();
 										MessageBox.Show (exception.Message);
@@ -305,8 +304,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels {
 								}
 								catch (Exception exception)
 								{
-										Trace.Listeners.Remove("DrillDownConsole");
-										Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+										Utils.TraceToConsole();
 										Trace.AutoFlush  = true;
 										Trace.Indent ();
 										MessageBox.Show (exception.Message);

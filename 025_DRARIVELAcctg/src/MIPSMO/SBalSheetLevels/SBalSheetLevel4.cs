@@ -178,8 +178,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				}
 				catch (SqlException oSqlException)
 				{
-					Trace.Listeners.Remove("DrillDownConsole");
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+					Utils.TraceToConsole();
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					System.Windows.Forms.MessageBox.Show(oSqlException.Message);
@@ -189,8 +188,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				}
 				catch (Exception oException)
 				{
-					Trace.Listeners.Remove("DrillDownConsole");
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+					Utils.TraceToConsole();
 					Trace.AutoFlush = true;
 					Trace.Indent();
 					System.Windows.Forms.MessageBox.Show(oException.Message);

@@ -153,8 +153,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException sqlError)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(sqlError.Message);
@@ -164,8 +163,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (Exception exp)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(exp.Message);
@@ -209,8 +207,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
             }
             else
             {
-                Trace.Listeners.Remove("DrillDownConsole");
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 Trace.AutoFlush = true;
                 Trace.Indent();
                 MessageBox.Show("Unable to open the connection");

@@ -121,8 +121,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException sException)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(sException.Message);
@@ -132,8 +131,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (Exception exception)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(exception.Message);

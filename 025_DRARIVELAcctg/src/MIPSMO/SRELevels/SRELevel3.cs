@@ -395,8 +395,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException eSql)
                 {
-                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                    System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     System.Diagnostics.Trace.AutoFlush = true;
                     System.Diagnostics.Trace.Indent();
                     MessageBox.Show(eSql.Message);
@@ -406,8 +405,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (System.Exception ex)
                 {
-                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                    System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     System.Diagnostics.Trace.AutoFlush = true;
                     System.Diagnostics.Trace.Indent();
                     MessageBox.Show(ex.Message);

@@ -237,8 +237,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException exceptionsql)
                 {
-                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(exceptionsql.Message);
@@ -248,8 +247,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (Exception exception)
                 {
-                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(exception.Message);

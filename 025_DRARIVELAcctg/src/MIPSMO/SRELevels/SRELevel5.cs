@@ -77,8 +77,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (SqlException ex)
                 {
-                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(ex.Message);
@@ -88,8 +87,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SRELevels
                 }
                 catch (Exception e)
                 {
-                    System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                    System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                    Utils.TraceToConsole();
                     Trace.AutoFlush = true;
                     Trace.Indent();
                     MessageBox.Show(e.Message);

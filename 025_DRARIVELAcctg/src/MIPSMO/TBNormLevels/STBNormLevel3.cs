@@ -188,8 +188,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 				catch (SqlException  err)
 				{
 					// Write to stdout
-					Trace.Listeners.Remove("DrillDownConsole");
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+					Utils.TraceToConsole();
 					// Write and indent and flush every write
 					Trace.AutoFlush = true;
 					Trace.Indent();
@@ -201,8 +200,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 				catch (Exception err)
 				{
 					// Write to stdout
-					Trace.Listeners.Remove("DrillDownConsole");
-					Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+					Utils.TraceToConsole();
 					// Write and indent and flush every write
 					Trace.AutoFlush = true;
 					Trace.Indent();
@@ -267,8 +265,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 			else
 			{
 				// Write to stdout
-				Trace.Listeners.Remove("DrillDownConsole");
-				Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+				Utils.TraceToConsole();
 				// Write and indent and flush every write
 				Trace.AutoFlush = true;
 				Trace.Indent();

@@ -160,8 +160,7 @@ public class STBNormLevel4 : DataView, IRelationList
             }
             catch (SqlException sqle)
             {
-                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 MessageBox.Show(sqle.Message);
@@ -171,8 +170,7 @@ public class STBNormLevel4 : DataView, IRelationList
             }
             catch (System.Exception e)
             {
-                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 MessageBox.Show(e.Message);
@@ -200,8 +198,7 @@ public class STBNormLevel4 : DataView, IRelationList
         }
         else
         {
-            System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+            Utils.TraceToConsole();
             System.Diagnostics.Trace.AutoFlush = true;
             System.Diagnostics.Trace.Indent();
             MessageBox.Show("Unable to open the connection");
@@ -553,8 +550,7 @@ public class STBNormLevel5 : DataView, IRelationList
             }
             catch (SqlException sqle)
             {
-                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 MessageBox.Show(sqle.Message);
@@ -564,8 +560,7 @@ public class STBNormLevel5 : DataView, IRelationList
             }
             catch (System.Exception e)
             {
-                System.Diagnostics.Trace.Listeners.Remove("DrillDownConsole");
-                System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out, "DrillDownConsole"));
+                Utils.TraceToConsole();
                 System.Diagnostics.Trace.AutoFlush = true;
                 System.Diagnostics.Trace.Indent();
                 MessageBox.Show(e.Message);

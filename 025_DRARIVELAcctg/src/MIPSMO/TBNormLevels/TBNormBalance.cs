@@ -137,8 +137,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                 }
                 catch (SqlException se)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
+                    Utils.TraceToConsole(); //Add a listener to write our messages to the console		
                     Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                     Trace.Indent();//Note that we can indent our results to help readability
                     MessageBox.Show(se.Message);
@@ -149,8 +148,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                 }
                 catch (Exception e)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
+                    Utils.TraceToConsole(); //Add a listener to write our messages to the console		
                     Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                     Trace.Indent();//Note that we can indent our results to help readability
                     MessageBox.Show(e.Message);
@@ -190,8 +188,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
             }
             else
             {
-                Trace.Listeners.Remove("DrillDownConsole");
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
+                Utils.TraceToConsole(); //Add a listener to write our messages to the console		
                 Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                 Trace.Indent();//Note that we can indent our results to help readability
                 MessageBox.Show("Unable to open the connection");
@@ -488,8 +485,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                 }
                 catch (SqlException se)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
+                    Utils.TraceToConsole(); //Add a listener to write our messages to the console		
                     Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                     Trace.Indent();//Note that we can indent our results to help readability
                     MessageBox.Show(se.Message);
@@ -499,8 +495,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
                 }
                 catch (Exception e)
                 {
-                    Trace.Listeners.Remove("DrillDownConsole");
-                    Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console		
+                    Utils.TraceToConsole(); //Add a listener to write our messages to the console		
                     Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                     Trace.Indent();//Note that we can indent our results to help readability
                     MessageBox.Show(e.Message);
@@ -525,8 +520,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
             }
             else
             {
-                Trace.Listeners.Remove("DrillDownConsole");
-                Trace.Listeners.Add(new TextWriterTraceListener(Console.Out, "DrillDownConsole")); //Add a listener to write our messages to the console	
+                Utils.TraceToConsole(); //Add a listener to write our messages to the console	
                 Trace.AutoFlush = true; //Turn on flush so that we won't have to call close to ensure the messages are written.
                 Trace.Indent();//Note that we can indent our results to help readability
                 MessageBox.Show("Unable to open the connection");
