@@ -17,7 +17,7 @@ namespace CalvoTo.Alerts.Server.Main.Builders
         /// Create the alert host builder.
         /// </summary>
         /// <param name="args">Command line arguments.</param>
-        /// <param name="applicationSettings">Service settings.</param>
+        /// <param name="applicationSettings">Application settings.</param>
         /// <returns>Host builder.</returns>
         public IHostBuilder CreateHostBuilder(string[] args, ApplicationSettings applicationSettings)
         {

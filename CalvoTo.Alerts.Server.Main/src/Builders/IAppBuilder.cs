@@ -11,8 +11,8 @@ namespace CalvoTo.Alerts.Server.Main.Builders
         /// Create the alert host builder.
         /// </summary>
         /// <param name="args">Command line arguments.</param>
-        /// <param name="serviceSettings">Service settings.</param>
+        /// <param name="applicationSettings">Application settings.</param>
         /// <returns>Host builder.</returns>
-        IHostBuilder CreateHostBuilder(string[] args, ApplicationSettings serviceSettings);
+        IHostBuilder CreateHostBuilder(string[] args, ApplicationSettings applicationSettings);
     }
 }
