@@ -59,17 +59,17 @@ namespace CalvoTo.Alerts.Server.SignalR
 
         private string GetUserID()
         {
-            return (string)Context.GetHttpContext().Request.Headers[HEADER_USERID];
+            return Context.GetHttpContext().Request.Headers[HEADER_USERID];
         }
 
         private string GetOrgDB()
         {
-            return (string)Context.GetHttpContext().Request.Headers[HEADER_ORGNAME];
+            return Context.GetHttpContext().Request.Headers[HEADER_ORGNAME];
         }
 
         private string GetSysDB()
         {
-            return (string)Context.GetHttpContext().Request.Headers[HEADER_SYSNAME];
+            return Context.GetHttpContext().Request.Headers[HEADER_SYSNAME];
         }
 
         private async Task JoinGroup(string groupName, string connectionId)
