@@ -33,8 +33,8 @@ namespace CalvoTo.Advance.Helpers.Logger
         {
             get
             {
-                object logFileName = log4net.GlobalContext.Properties["LogComponentName"];
-                return logFileName?.ToString();
+                object logComponentName = log4net.GlobalContext.Properties["LogComponentName"];
+                return logComponentName?.ToString();
             }
         }
 
@@ -148,7 +148,6 @@ namespace CalvoTo.Advance.Helpers.Logger
         {
             string content = string.Empty;
             var assembly = Assembly.GetExecutingAssembly();
-            var allResources = assembly.GetManifestResourceNames();
             using (Stream stream = assembly.GetManifestResourceStream(TemplateConfigurationPath))
             using (StreamReader reader = new StreamReader(stream))
             {
