@@ -21,7 +21,7 @@ namespace Drarivel.Updates.Client.Nodes.InstallPatch;
 
     public static class InstallshieldReinstallArgument
     {
-        public static InstallshieldInstallation AddReinstallModeArgument(this InstallshieldInstallation isInstallation, ReinstallOptionCodes codes)
+        public static InstallshieldInstallation AddReinstallModeArgument(this InstallshieldInstallation installation, ReinstallOptionCodes codes)
         {
             string values = string.Empty;
 
@@ -37,6 +37,6 @@ namespace Drarivel.Updates.Client.Nodes.InstallPatch;
                 }
             }
 
-            return isInstallation.AddMSIArgument("REINSTALLMODE=" + values);
+            return installation.AddMSIArgument("REINSTALLMODE=" + values);
         }
     }
