@@ -89,7 +89,7 @@ namespace Drarivel.Updates.Client.PatchValidation
         private static bool ExtractMspFile(string executablePath, string tempFolder)
         {
             // Quoting keeps a temp path that contains spaces as one argument.
-            var arguments = new List<string> { "/s", "/v\"/qnb\"", $"/b\"{tempFolder}\"", $"/Clone_wait" };
+            var arguments = new List<string> { "/s", "/v\"/qnb\"", $"/b\"{tempFolder}\"", "/Clone_wait" };
 
             using var process = Process.Start(new ProcessStartInfo
             {
