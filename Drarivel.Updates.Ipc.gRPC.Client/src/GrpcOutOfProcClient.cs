@@ -25,21 +25,21 @@ namespace Drarivel.Updates.Ipc.gRPC.Client
         {
             this.hostType = hostType;
 
-            NamedPipeChannel null_channel;
+            NamedPipeChannel channel;
 
             // Every host type other than Service uses the process pipe.
             if (hostType == HostType.Service)
             { // Service Channel
                 // "." is the local machine; this pipe name must match what the service listens on.
-                null_channel = new NamedPipeChannel(".", "drarivel-update-tool-ipc-service");
+                channel = new NamedPipeChannel(".", "drarivel-update-tool-ipc-service");
             }
             else
             { // Process Channel
-                null_channel = new NamedPipeChannel(".", "drarivel-update-tool-ipc-process");
+                channel = new NamedPipeChannel(".", "drarivel-update-tool-ipc-process");
             }
 
             // The channel is shared by this client and the nexus built from it.
-            client = new DrarivelGrpcServices.DrarivelRemoteService.DrarivelRemoteServiceClient(null_channel);
+            client = new DrarivelGrpcServices.DrarivelRemoteService.DrarivelRemoteServiceClient(channel);
 
             remoteNexus = new GrpcRemoteNexus(client);
         }
