@@ -13,27 +13,24 @@ namespace DRARIVEL.Acctg.MIPSMO
         {
             bool Success = true;
 
-            string sPath = strDrillDownFile;
-            IntPtr hWndPar = hWndParent;
-
             if (ddType == ManagedDrillDownType.RevenueAndExpenditures)
             {
-                using frmSRE sre = new frmSRE(sPath);
-                UnmanagedOwnerWindow sre_Uwnd = new UnmanagedOwnerWindow(hWndPar);
+                using frmSRE sre = new frmSRE(strDrillDownFile);
+                UnmanagedOwnerWindow sre_Uwnd = new UnmanagedOwnerWindow(hWndParent);
                 sre.ShowDialog(sre_Uwnd);
             }
             else if (ddType == ManagedDrillDownType.BalSheet)
             {
-                using frmBalSheet frmBalSht = new frmBalSheet(sPath);
-                UnmanagedOwnerWindow balShtUwnd = new UnmanagedOwnerWindow(hWndPar);
+                using frmBalSheet frmBalSht = new frmBalSheet(strDrillDownFile);
+                UnmanagedOwnerWindow balShtUwnd = new UnmanagedOwnerWindow(hWndParent);
                 frmBalSht.ShowDialog(balShtUwnd);
             }
             else if (ddType == ManagedDrillDownType.Activities)
             {
                 try
                 {
-                    using frmSA sa = new frmSA(sPath);
-                    UnmanagedOwnerWindow saUWnd = new UnmanagedOwnerWindow(hWndPar);
+                    using frmSA sa = new frmSA(strDrillDownFile);
+                    UnmanagedOwnerWindow saUWnd = new UnmanagedOwnerWindow(hWndParent);
                     sa.ShowDialog(saUWnd);
                 }
                 catch (ApplicationException)
@@ -43,8 +40,8 @@ namespace DRARIVEL.Acctg.MIPSMO
             }
             else if (ddType == ManagedDrillDownType.TBNormal || ddType == ManagedDrillDownType.AllocTBNormal)
             {
-                using frmTBNorm TBNorm = new frmTBNorm(sPath);
-                UnmanagedOwnerWindow tbNormUWnd = new UnmanagedOwnerWindow(hWndPar);
+                using frmTBNorm TBNorm = new frmTBNorm(strDrillDownFile);
+                UnmanagedOwnerWindow tbNormUWnd = new UnmanagedOwnerWindow(hWndParent);
                 TBNorm.ShowDialog(tbNormUWnd);
             }
 

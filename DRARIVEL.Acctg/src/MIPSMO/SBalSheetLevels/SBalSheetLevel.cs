@@ -272,7 +272,7 @@ using System;
             if (this.Table.Rows.Count > 0)
                 return this;
             else
-                return (DataView)null;
+                return null;
         }
 
         string IRelationList.GetRelationName(int index, int relationIndex)
@@ -652,10 +652,10 @@ using System;
                 // SBalSheetLevel3, which also receives the row itself.
                 if (isSecondLevel)
                 {
-                    SBalSheetLevel2 sobal = new SBalSheetLevel2(inputData);
+                    SBalSheetLevel2 newLevel2 = new SBalSheetLevel2(inputData);
                     string secAcctCat2 = row["SecAcctCat"].ToString().Trim();
                     int closeYrInt = Convert.ToInt32(row["CloseYr"].ToString());
-                    dvArrDetail[nPosition] = sobal.LoadData(closeYrInt, savedCode0Value, secAcctCat2, udfBaseWhere, combBaseWhere, allBaseWhere, joinString.ToString(), joinList.ToString(), dlGrpJoin, nPrintS, nPrintD, subSegJoinString, secAcctCat, allCodeInd, sectionType);
+                    dvArrDetail[nPosition] = newLevel2.LoadData(closeYrInt, savedCode0Value, secAcctCat2, udfBaseWhere, combBaseWhere, allBaseWhere, joinString.ToString(), joinList.ToString(), dlGrpJoin, nPrintS, nPrintD, subSegJoinString, secAcctCat, allCodeInd, sectionType);
                 }
                 else
                 {

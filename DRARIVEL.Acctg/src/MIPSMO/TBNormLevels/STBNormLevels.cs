@@ -103,7 +103,7 @@ public class STBNormLevel4 : DataView, IRelationList
         int begPrdBal = (nType == TBNormLineType.CurrentPeriodBalance)   ? 1 : 0;
         int curPrdBal = (nType == TBNormLineType.CurrentYear)            ? 1 : 0;
         int curYrBal  = (nType == TBNormLineType.PriorYear)              ? 1 : 0;
-        int priorYrBal = ((int)nType == 0) ? 1 : 0;
+        int priorYrBal = (nType == TBNormLineType.CurEndBal) ? 1 : 0;
 
         string connStr = Utils.GetConnectionString(this.inputData.ServerName,
                                                    this.inputData.DatabaseName,

@@ -480,7 +480,7 @@ namespace DRARIVEL.Acctg.FinStmt
                     // Flags in this file are on only for the exact text "1". The values "true",
                     // "yes" or " 1" all read as false.
                     this.inputData.glPresent = (glPres == "1") ? true : false;
-                    this.inputData.tempTableGuid = (String)node.SelectSingleNode("TempTableGuid").InnerText;
+                    this.inputData.tempTableGuid = node.SelectSingleNode("TempTableGuid").InnerText;
                     this.inputData.numericColumns = node.SelectSingleNode("DisplayOrder").InnerText;
                     this.inputData.guidTable = node.SelectSingleNode("GuidTable").InnerText;
                     this.inputData.joinGrantAdmin = node.SelectSingleNode("GrantAdminJoin").InnerText;
@@ -1303,7 +1303,7 @@ namespace DRARIVEL.Acctg.FinStmt
                         {
                             int masterrow = pView.FocusedRowHandle;
                             pView.SetMasterRowExpanded(masterrow, false);
-                            grid.FocusedView = (BaseView)pView;
+                            grid.FocusedView = pView;
                             pView.FocusedRowHandle = masterrow;
                         }
                         else

@@ -105,7 +105,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 			foreach (DataColumn col in this.Table.Columns)
 				col.ReadOnly = true;
 			if (this.Table.Rows.Count > 0)
-				return (DataView)this;
+				return this;
 			else
 				return null;
 		}

@@ -268,24 +268,24 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 
                 foreach (string s in arrCols)
                 {
-                    string trmmedS = s.Trim();
-                    if (trmmedS.Length > 0)
+                    string trimmed = s.Trim();
+                    if (trimmed.Length > 0)
                     {
-                        if (trmmedS.StartsWith("Code_"))
+                        if (trimmed.StartsWith("Code_"))
                         {
-                            if (!bFoundFirstAccCode || trmmedS.Trim() != "Code_0")
-                                sbwhere.AppendFormat(" AND sCodeIDf_{0} = '{1}' ", trmmedS[trmmedS.Length - 1], dr[trmmedS].ToString().Trim().Replace("'", "''"));
+                            if (!bFoundFirstAccCode || trimmed.Trim() != "Code_0")
+                                sbwhere.AppendFormat(" AND sCodeIDf_{0} = '{1}' ", trimmed[trimmed.Length - 1], dr[trimmed].ToString().Trim().Replace("'", "''"));
 
-                            if (trmmedS.Trim() != "Code_0")
-                                trans_sbwhere.AppendFormat(" AND sCodeIDf_{0} = '{1}' ", trmmedS[trmmedS.Length - 1], dr[trmmedS].ToString().Trim().Replace("'", "''"));
+                            if (trimmed.Trim() != "Code_0")
+                                trans_sbwhere.AppendFormat(" AND sCodeIDf_{0} = '{1}' ", trimmed[trimmed.Length - 1], dr[trimmed].ToString().Trim().Replace("'", "''"));
                         }
-                        else if (trmmedS.StartsWith("GrpCode_"))
+                        else if (trimmed.StartsWith("GrpCode_"))
                         {
                             sbwhere.AppendFormat(" AND tblGroup_{0}.sGroupCodeID = '{1}' ",
-                                trmmedS[trmmedS.Length - 1], dr[trmmedS].ToString().Trim().Replace("'", "''"));
+                                trimmed[trimmed.Length - 1], dr[trimmed].ToString().Trim().Replace("'", "''"));
 
                             trans_sbwhere.AppendFormat(" AND tblGroup_{0}.sGroupCodeID = '{1}' ",
-                                trmmedS[trmmedS.Length - 1], dr[trmmedS].ToString().Trim().Replace("'", "''"));
+                                trimmed[trimmed.Length - 1], dr[trimmed].ToString().Trim().Replace("'", "''"));
                         }
                     }
                 }
@@ -395,10 +395,10 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 
                 foreach (string s in arrCols)
                 {
-                    string trmmedS = s.Trim();
-                    if (trmmedS.StartsWith("Code_") || trmmedS.StartsWith("GrpCode_"))
+                    string trimmed = s.Trim();
+                    if (trimmed.StartsWith("Code_") || trimmed.StartsWith("GrpCode_"))
                     {
-                        char chNumber = trmmedS[trmmedS.Length - 1];
+                        char chNumber = trimmed[trimmed.Length - 1];
 
                         if (selectcols.Length > 0)
                         {
@@ -422,10 +422,10 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 
                 foreach (string s in arrCols)
                 {
-                    string trmmedS = s.Trim();
-                    if (trmmedS.StartsWith("Code_") || trmmedS.StartsWith("GrpCode_"))
+                    string trimmed = s.Trim();
+                    if (trimmed.StartsWith("Code_") || trimmed.StartsWith("GrpCode_"))
                     {
-                        char chNumber = trmmedS[trmmedS.Length - 1];
+                        char chNumber = trimmed[trimmed.Length - 1];
 
                         if (selectcols.Length > 0)
                         {
@@ -449,10 +449,10 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 
                 foreach (string s in arrCols)
                 {
-                    string trmmedS = s.Trim();
-                    if (trmmedS.StartsWith("Code_") || trmmedS.StartsWith("GrpCode_"))
+                    string trimmed = s.Trim();
+                    if (trimmed.StartsWith("Code_") || trimmed.StartsWith("GrpCode_"))
                     {
-                        char chNumber = trmmedS[trmmedS.Length - 1];
+                        char chNumber = trimmed[trimmed.Length - 1];
 
                         if (selectcols.Length > 0)
                         {
@@ -562,7 +562,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
             if (!bExpanded)
             {
                 bArrExpanded[index] = true;
-                STBNormLevel3 balanceSheetLevel3 = new STBNormLevel3(dr["Code_0"].ToString().Trim(), inputData);
+                STBNormLevel3 tbNormLevel3 = new STBNormLevel3(dr["Code_0"].ToString().Trim(), inputData);
                 string newWhereClause = String.Format("{0} AND Code_0 = '{1}' ",
                      this.parentWhereClause, dr["Code_0"].ToString().Trim().Replace("'", "''"));
 
@@ -571,7 +571,7 @@ namespace DRARIVEL.Acctg.MIPSMO.TBNormLevels
 
                 String pseudoClose = dr["Pseudo Close"].ToString().Trim();
 
-                dvArrDetail[index] = balanceSheetLevel3.LoadData(pseudoClose, whereTrans, parentEncType, newWhereClause, dr);
+                dvArrDetail[index] = tbNormLevel3.LoadData(pseudoClose, whereTrans, parentEncType, newWhereClause, dr);
 
                 if (dvArrDetail[index] != null)
                     bDetailExists[index] = true;

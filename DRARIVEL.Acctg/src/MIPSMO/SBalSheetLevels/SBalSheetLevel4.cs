@@ -217,7 +217,7 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 				col.ReadOnly = true;
 
 			if (this.Table.Rows.Count > 0)
-				return (DataView)this;
+				return this;
 			else
 				return null;
 		}
@@ -333,16 +333,16 @@ namespace DRARIVEL.Acctg.MIPSMO.SBalSheetLevels
 						strIBPWhere.AppendFormat("ISNULL(tblAcctCode_{0}_UDF.{1}_udf, '') = '{2}' ",
 							codes[codes.Length - 1], codes.Replace("_", "s").Remove(codes.Length - 2), row[codes].ToString().Trim().Replace("'", "''"));
 
-						StringBuilder blackTable = new StringBuilder();
-						blackTable.AppendFormat(" LEFT JOIN tblAcctCode_{0} ", codes[codes.Length - 1]);
-						string tableCheck1 = blackTable.ToString();
+						StringBuilder joinTablePart = new StringBuilder();
+						joinTablePart.AppendFormat(" LEFT JOIN tblAcctCode_{0} ", codes[codes.Length - 1]);
+						string tableCheck1 = joinTablePart.ToString();
 						bool isDLExists = strDLJoins.ToString().Contains(tableCheck1);
 						if (!isDLExists)
 							isDLExists = inputData.dlGrpJoin.ToString().Contains(tableCheck1);
 
-						StringBuilder blackTable2 = new StringBuilder();
-						blackTable2.AppendFormat(" LEFT JOIN tblAcctCode_{0}_UDF", codes[codes.Length - 1]);
-						string tableCheck2 = blackTable2.ToString();
+						StringBuilder joinUDFTablePart = new StringBuilder();
+						joinUDFTablePart.AppendFormat(" LEFT JOIN tblAcctCode_{0}_UDF", codes[codes.Length - 1]);
+						string tableCheck2 = joinUDFTablePart.ToString();
 						bool isUDFExists = strDLJoins.ToString().Contains(tableCheck2);
 
 						if (!isDLExists)

@@ -1248,7 +1248,7 @@ namespace DRARIVEL.Acctg.FinStmt
                         GridView childView = view.GetVisibleDetailView(view.FocusedRowHandle) as GridView;
                         if (childView != null)
                         {
-                            grid.FocusedView = (BaseView)childView;
+                            grid.FocusedView = childView;
                             // Focus moves into the first row of the newly opened detail view.
                             childView.FocusedRowHandle = childView.GetVisibleRowHandle(0);
                             childView.MoveFirst();
@@ -1297,7 +1297,7 @@ namespace DRARIVEL.Acctg.FinStmt
                             // to that row.
                             int rowHandle = parentView.FocusedRowHandle;
                             parentView.SetMasterRowExpanded(rowHandle, false);
-                            grid.FocusedView = (BaseView)parentView;
+                            grid.FocusedView = parentView;
                             parentView.FocusedRowHandle = rowHandle;
                         }
                         else
