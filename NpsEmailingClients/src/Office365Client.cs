@@ -102,12 +102,6 @@ namespace NpsEmailingClients
 
         private static async Task<EmailingStatusCodes> SendMail(string token, Message message)
         {
-            var onBehalfOfCredentialOptions = new OnBehalfOfCredentialOptions()
-            {
-                //default value
-                AuthorityHost = AzureAuthorityHosts.AzurePublicCloud
-            };
-
             // The token is sent as the bearer on every request exactly as given. Nothing here
             // refreshes it, so an expired token makes the send fail.
             var client = new GraphServiceClient(new BaseBearerTokenAuthenticationProvider(new TokenProvider(token)));

@@ -164,7 +164,6 @@ namespace NpsEmailingClients
                 string errorMessage = "";
                 for (int i = 0; i < ex.InnerExceptions.Length; i++)
                 {
-                    SmtpStatusCode status = ex.InnerExceptions[i].StatusCode;
                     errorMessage += ex.InnerExceptions[i].Message + ";";
                 }
                 m.Dispose();
